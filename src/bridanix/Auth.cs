@@ -19,9 +19,9 @@ namespace BridaNix
             string strCommandAuth;
             string strUserSql = (strUser ?? string.Empty).Replace("'", "''");
             string strPwdSignSql = (strPwdSign ?? string.Empty).Replace("'", "''");
-            strCommandAuth = "SELECT * FROM R_Staff WHERE gz='"
+            strCommandAuth = "SELECT * FROM R_Staff WHERE (gz='"
                     + strUserSql
-                    + "' AND (dh='"
+                    + "' OR dh='"
                     + strUserSql
                     + "' OR sjh='"
                     + strUserSql
@@ -50,9 +50,9 @@ namespace BridaNix
             string strUserSql = (strUser ?? string.Empty).Replace("'", "''");
             string strPwdSignSql = (strPwdSign ?? string.Empty).Replace("'", "''");
 
-            strCommandAuth = "SELECT * FROM R_Staff WHERE gz='"
+            strCommandAuth = "SELECT * FROM R_Staff WHERE (gz='"
                     + strUserSql
-                    + "' AND (dh='"
+                    + "' OR dh='"
                     + strUserSql
                     + "' OR sjh='"
                     + strUserSql

@@ -80,14 +80,14 @@ namespace BridaNix
             int auth = (int)dt.Rows[0]["auth"];
             string workNumber = (string)dt.Rows[0]["workNumber"];
             string department = (string)dt.Rows[0]["department"];
-            HttpCookie usercookie = new HttpCookie("staff");//初使化并设置Cookie的名称
+            HttpCookie usercookie = new HttpCookie("WesStaff");//初使化并设置Cookie的名称
             switch (auth)
             {
                 case 1:
                 case 2:
                 case 3:
                     usercookie.Values.Add("user", strUser);//账号
-                    usercookie.Values.Add("pwd", strPwdSha512);
+                    usercookie.Values.Add("sign", strPwdSha512);
                     Response.AppendCookie(usercookie);
                     RecordLogin(strUser, "1", workNumber, department);
                     Response.Redirect("index.aspx");
@@ -107,28 +107,20 @@ namespace BridaNix
 
         private void RecordLogin(string strUser, string isSuccess, string workNumber, string department)
         {
+            string ip = (Request.ServerVariables["HTTP_X_FORWARDED_FOR"] == null) ? Request.ServerVariables["REMOTE_ADDR"] : Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
             new System.Threading.Thread(new System.Threading.ThreadStart(delegate
             {
-                WriteLoginRecord(strUser, isSuccess, workNumber, department);
+                WriteLoginRecord(strUser, isSuccess, workNumber, department, ip);
             })).Start();
         }
 
-        private void WriteLoginRecord(string strUser, string isSuccess, string workNumber, string department)
+        private void WriteLoginRecord(string strUser, string isSuccess, string workNumber, string department, string ip)
         {
-            string ip;
-            try
-            {
-                ip = (Request.ServerVariables["HTTP_X_FORWARDED_FOR"] == null) ? Request.ServerVariables["REMOTE_ADDR"] : Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
-            }
-            catch (Exception)
-            {
-                ip = "";
-            }
             string addrs;
             try
             {
                 // 使用淘宝的 api http://ip.taobao.com/instructions.php
-                addrs = GetResponseString("http://ip.taobao.com/service/getIpInfo2.php?ip=myip", "utf-8");
+                addrs = GetResponseString(System.Configuration.ConfigurationManager.AppSettings["IpInfoUrl"], "utf-8");
                 addrs = addrs.Split('\t')[3] + '-' + addrs.Split('\t')[4] + '-' + addrs.Split('\t')[5];
             }
             catch (Exception)

@@ -57,9 +57,9 @@ namespace BridaNix
 
             department1List = new List<string>();
             department1List.Add(department);
-            parentDepartment = dtDepartment.Select("DepartmentName='" + department + "'")[0]["DepartmentParent"].ToString();
-            dvDepartment.RowFilter = "DepartmentParent=" + parentDepartment;
-            foreach (var subDepartmentList in dvDepartment.Cast<DataRowView>().Select(drvDepartment => GetDepartmentList(drvDepartment["DepartmentName"].ToString(), dtDepartment)))
+            parentDepartment = dtDepartment.Select("name='" + department + "'")[0]["sdid"].ToString();
+            dvDepartment.RowFilter = "parentid=" + parentDepartment;
+            foreach (var subDepartmentList in dvDepartment.Cast<DataRowView>().Select(drvDepartment => GetDepartmentList(drvDepartment["name"].ToString(), dtDepartment)))
             {
                 department1List.AddRange(subDepartmentList);
             }
