@@ -47,6 +47,9 @@ CREATE TABLE login (id int PRIMARY KEY, user TEXT, workNumber TEXT, department T
 CREATE TABLE procedures (name TEXT PRIMARY KEY, body TEXT);
 
 
+-- ==== Staff12 ====
+
+
 -- ==== LogX ====
 
 
@@ -63,6 +66,9 @@ CREATE TABLE procedures (name TEXT PRIMARY KEY, body TEXT);
 
 
 -- ==== View23 ====
+
+
+-- ==== PwdChX ====
 
 
 -- ==== Role ====
