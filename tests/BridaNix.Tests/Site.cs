@@ -45,8 +45,9 @@ namespace BridaNix.Tests
             { WorkingDirectory = Repo, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             for (int i = 0; ; i++)
             {
-                try { new Browser(this).Get("Home.aspx"); break; }
-                catch (Exception) { if (i > 600) throw; Thread.Sleep(100); }
+                try { Browser b = new Browser(this); b.Get("Default.aspx"); if (b.Status == HttpStatusCode.OK) break; }
+                catch (Exception) { if (i > 600) throw; }
+                Thread.Sleep(100);
             }
         }
 
