@@ -51,6 +51,11 @@ CREATE TABLE procedures (name TEXT PRIMARY KEY, body TEXT);
 
 
 -- ==== LogX ====
+-- The login log as LogX reads it: one source, the records the login page writes; the name of the account tried.
+CREATE VIEW log AS SELECT l.id AS ID, s.Name AS Name, l.workNumber AS WorkNumber, l.department AS Department,
+  l.user AS Account, l.ip AS ClientAddr, l.addrs AS Location, l.loginTime AS Time,
+  CASE l.isSuccess WHEN '1' THEN '成功' ELSE '失败' END AS Result
+FROM login l LEFT JOIN R_Staff s ON l.user IN (s.gz, s.dh, s.sjh);
 
 
 -- ==== Tmpl ====

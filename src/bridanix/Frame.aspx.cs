@@ -36,7 +36,7 @@ namespace BridaNix
             int Power = (int)Staff.Rows[0]["Power"];
             switch (Power) {
                 case 1:
-                    navbarUl.InnerHtml = "<li><a href='Home.aspx' target='mainIframe'>主页</a></li><li><a href='LogX.aspx' target='mainIframe'>查看日志</a></li>";
+                    navbarUl.InnerHtml = "<li><a href='Home.aspx' target='mainIframe'>主页</a></li><li><a href='LogX.aspx?1' target='mainIframe'>查看日志</a></li>";
                     admin.Style.Add(HtmlTextWriterStyle.Display, "inline-block");
                     mainIframe.Attributes.Add("src", "Home.aspx");
                     break;
@@ -110,10 +110,11 @@ namespace BridaNix
             ViewState["ValidatedStaffTable"] = Staff;
             if (Staff == null) return;
             string Power = ((DataTable)ViewState["ValidatedStaffTable"]).Rows[0]["Power"].ToString();
-            if (Power != ClientQueryString) Response.Write("重复刷新页面，速度过快。<br />重复刷新页面是数据库访问频率加快，速度过快是前端点击过快。<br />请稍候再做请求。");
+            if (Power != ClientQueryString.TrimStart('?')) Response.Write("重复刷新页面，速度过快。<br />重复刷新页面是数据库访问频率加快，速度过快是前端点击过快。<br />请稍候再做请求。");
 
             ViewState["TrustClientAddr"] = new Data().Inquiry("select value from additional where item='TrustClientAddr'").Tables[0].Rows[0]["value"].ToString();
             ButtonSetLoginAddr.Visible = Power == "1";
+            TreeViewLog.Nodes[0].Selected = true;
             ViewState["LogData"] = GetMsg(TreeViewLog.SelectedValue, (DataTable)ViewState["ValidatedStaffTable"]);
             GridViewLog.DataSource = ViewState["LogData"];
             GridViewLog.DataBind();
@@ -281,7 +282,7 @@ namespace BridaNix
                     break;
 
                 case 2:
-                    DataTable dat = new Data().Inquiry("select Name,Department from staff").Tables[0];
+                    DataTable dat = new Data().Inquiry("select * from StaffDepartment").Tables[0];
                     List<string> lis = new Utils().GetDepartmentList(C_Code, dat);
                     sql = sql + " and (Department='";
                     for (int i = 0; i < lis.Count - 1; i++)
