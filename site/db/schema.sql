@@ -66,7 +66,34 @@ CREATE TABLE procedures (name TEXT PRIMARY KEY, body TEXT);
 
 
 -- ==== View23 ====
-
+-- Query templates: each enabled row's Condition (SQL over the order view) selects order rows.
+CREATE TABLE [T00-10WG_TaiQueryTemplate] (RowGUID TEXT PRIMARY KEY, TemplateName TEXT, Condition TEXT, Enabled int);
+INSERT INTO [T00-10WG_TaiQueryTemplate] VALUES
+  ('7C1E2A40-0B6D-4F5E-9A31-2D8F6C4B1A01', '全受注', '1=1', 1),
+  ('7C1E2A40-0B6D-4F5E-9A31-2D8F6C4B1A02', '未出荷', '出荷完了日 IS NULL', 1),
+  ('7C1E2A40-0B6D-4F5E-9A31-2D8F6C4B1A03', '出荷済', '出荷完了日 IS NOT NULL', 1),
+  ('7C1E2A40-0B6D-4F5E-9A31-2D8F6C4B1A04', '旧テンプレート', '金額 > 0', 0);
+-- Orders; 担当者コード is the staff's work number. Sales year/month come from 売上登録日.
+CREATE TABLE [T00-10WG_OrderSheet] (ID int PRIMARY KEY, 受注番号 TEXT, 得意先名 TEXT, 品名 TEXT, 担当者コード TEXT,
+  売上登録日 TEXT, 出荷完了日 TEXT, 数量 int, 金額 int);
+INSERT INTO [T00-10WG_OrderSheet] VALUES
+  (1, 'SO-2401', '東和商事', 'ボルト M8', '0001', '2024-01-15', '2024-01-20', 100, 12000),
+  (2, 'SO-2402', '大成工業', 'ナット M8', '0001', '2024-02-03', '2024-02-10', 200, 8000),
+  (3, 'SO-2403', '東和商事', 'ワッシャー', '0001', '2024-03-12', '2024-03-18', 500, 5000),
+  (4, 'SO-2404', '北辰電機', '端子台', '0001', '2024-04-08', '2024-04-15', 30, 45000),
+  (5, 'SO-2405', '大成工業', 'ボルト M10', '0001', '2024-05-21', '2024-05-28', 150, 21000),
+  (6, 'SO-2406', '北辰電機', 'リレー', '0001', '2024-06-02', '2024-06-09', 40, 36000),
+  (7, 'SO-2407', '東和商事', 'ケーブル 2m', '0001', '2024-07-17', '2024-07-25', 80, 16000),
+  (8, 'SO-2408', '三協精密', 'ベアリング', '0001', '2024-08-05', '2024-08-12', 60, 27000),
+  (9, 'SO-2409', '三協精密', 'シャフト', '0001', '2024-09-19', NULL, 20, 30000),
+  (10, 'SO-2410', '大成工業', 'ナット M10', '0001', '2024-10-07', NULL, 300, 15000),
+  (11, 'SO-2411', '北辰電機', 'ヒューズ', '0001', '2024-11-11', NULL, 90, 9000),
+  (12, 'SO-2501', '東和商事', 'スイッチ', '0001', '2025-01-09', NULL, 25, 20000),
+  (13, 'SO-2412', '三協精密', 'ギア', '0003', '2024-12-01', NULL, 10, 18000),
+  (14, 'SO-2413', '東和商事', 'ボルト M6', '0003', '2024-05-10', '2024-05-15', 400, 10000);
+CREATE VIEW [Q00-10WG_OrderSheet全受注] AS SELECT ID, 受注番号, 得意先名, 品名, 担当者コード, 売上登録日, 出荷完了日,
+  CAST(substr(売上登録日, 1, 4) AS TEXT) AS 売上年度, CAST(substr(売上登録日, 6, 2) AS int) AS 売上月度, 数量, 金額
+FROM [T00-10WG_OrderSheet];
 
 -- ==== PwdChX ====
 

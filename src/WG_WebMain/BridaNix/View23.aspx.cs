@@ -33,7 +33,7 @@ namespace BridaNix
             if (ViewState["StaffTable"] == null)
                 return;
             var user = ((DataTable)ViewState["StaffTable"]).Rows[0]["StaffNum"].ToString();
-            if (user != ClientQueryString)
+            if (user != ClientQueryString.TrimStart('?'))
             {
                 Response.Write("CKClient.clear();");
             }
@@ -91,8 +91,8 @@ namespace BridaNix
                 if (SelectWesTb.Checked)
                 {
                     anyChecked = true;
-                    String Key = GridViewWesTb.DataKeys[i]["RowGUID"].ToString();
-                    newTable.ImportRow(((DataTable)ViewState["WesTb"]).Select("歩留月報Flg = " + Key )[0]);
+                    String Key = GridViewWesTb.DataKeys[i]["ID"].ToString();
+                    newTable.ImportRow(((DataTable)ViewState["WesTb"]).Select("ID = " + Key + " and RowGUID = '" + GridViewWesTb.DataKeys[i]["RowGUID"] + "'")[0]);
                 }
             }
 
