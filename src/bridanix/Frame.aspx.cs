@@ -49,7 +49,7 @@ namespace BridaNix
                     mainIframe.Attributes.Add("src", "Home.aspx");
                     break;
                 default:
-                    Response.Redirect("Admin.aspx");
+                    Response.Redirect("Default.aspx");
                     break;
             }
 
