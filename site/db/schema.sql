@@ -60,6 +60,26 @@ CREATE TABLE procedures (name TEXT PRIMARY KEY, body TEXT);
 
 
 -- ==== Mng12 ====
+-- Staff data and departments as the enquiry page reads them: one source, the staff and department tables.
+CREATE VIEW INI_STAFF_DATA AS SELECT gz AS STAFF_ID, Name AS STAFF_NAME, DeptCode AS DEPT_CODE FROM R_Staff;
+CREATE VIEW INI_DEPT_CATEGORY_REL AS SELECT sdid, name, parentid, orderid, '7' AS CATEGORY_ID FROM StaffDepartment;
+-- Item groups (a tree under the root, PARENT_NO 0), their items (one column each in ENQUIRY_DATA_TEMPLATE_<GROUP_NO>).
+CREATE TABLE INI_ITEM_GROUP (GROUP_NO int PRIMARY KEY, GROUP_CODE TEXT, PARENT_NO int);
+INSERT INTO INI_ITEM_GROUP VALUES (1, '全部項目', 0), (2, '質量', 1), (3, '安全', 1);
+-- ITEM_TYPE: Number or Text (the footer sums the numeric items)
+CREATE TABLE INI_ITEM_DATA (ITEM_CODE TEXT PRIMARY KEY, ITEM_GROUP TEXT, ITEM_NAME TEXT, ITEM_TYPE TEXT, SHOW_SEQ int);
+INSERT INTO INI_ITEM_DATA VALUES ('Q_DEFECT', '質量', '不良數', 'Number', 1), ('Q_NOTE', '質量', '備註', 'Text', 3),
+  ('Q_RETURN', '質量', '退貨數', 'Number', 2), ('S_CHECK', '安全', '巡檢次數', 'Number', 1);
+CREATE TABLE ENQUIRY_DATA_TEMPLATE_2 (INQUIRY_ID int PRIMARY KEY, STAFF_ID TEXT, GEN_QTY int, TEMP_QTY int,
+  INQUIRY_YEAR TEXT DEFAULT (strftime('%Y', 'now', 'localtime')), INQUIRY_MONTH TEXT DEFAULT (strftime('%m', 'now', 'localtime')),
+  ENQUIRY_LAST_UPDATER TEXT, Q_DEFECT TEXT, Q_RETURN TEXT, Q_NOTE TEXT);
+INSERT INTO ENQUIRY_DATA_TEMPLATE_2 VALUES (1, '0001', 10, 2, '2024', '01', '0001', '3', '1', '正常'),
+  (2, '0002', 8, 1, '2024', '03', '0001', '2', '0', '抽檢'), (3, '0003', 12, 3, '2024', '06', '0002', '5', '2', '返工'),
+  (4, '0004', 6, 0, '2023', '12', '0001', '1', '0', '');
+CREATE TABLE ENQUIRY_DATA_TEMPLATE_3 (INQUIRY_ID int PRIMARY KEY, STAFF_ID TEXT, GEN_QTY int, TEMP_QTY int,
+  INQUIRY_YEAR TEXT DEFAULT (strftime('%Y', 'now', 'localtime')), INQUIRY_MONTH TEXT DEFAULT (strftime('%m', 'now', 'localtime')),
+  ENQUIRY_LAST_UPDATER TEXT, S_CHECK TEXT);
+INSERT INTO ENQUIRY_DATA_TEMPLATE_3 VALUES (1, '0002', 4, 0, '2024', '02', '0001', '2'), (2, '0003', 5, 1, '2024', '02', '0001', '未查');
 
 
 -- ==== MsgX ====

@@ -35,8 +35,8 @@ namespace BridaNix
                 if (ViewState["Auth"] == null)
                     return;
                 {
-                    if ((((DataTable)ViewState["Auth"]).Rows[0]["CategoryID"]).ToString() != ClientQueryString)
-                        Response.Write("<script language='javascript'>window.open('WS04.aspx','_top');</script>");
+                    if ((((DataTable)ViewState["Auth"]).Rows[0]["CategoryID"]).ToString() != ClientQueryString.TrimStart('?'))
+                        Response.Write("<script language='javascript'>window.open('index.aspx','_top');</script>");
                 }
 
                 treeViewInquiry2SiteMap(0, null, new Data().Inquiry(@"
@@ -559,7 +559,7 @@ SELECT ENQUIRY_DATA_TEMPLATE_" + TEMPLATE + @".INQUIRY_ID
 ,INI_STAFF_DATA.STAFF_NAME AS NAME_OF_STAFF
 ,INI_STAFF_DATA.DEPT_CODE
 ,ENQUIRY_DATA_TEMPLATE_" + TEMPLATE + @".GEN_QTY
-,ENQUIRY_DATA_TEMPLATE_" + TEMPLATE + @".TEMP_QTY,INQUIRY_YEAR,INQUIRY_MONTH, ENQUIRY_LAST_UPDATER AS __D";
+,ENQUIRY_DATA_TEMPLATE_" + TEMPLATE + @".TEMP_QTY";
 
             for (int i = 0; i < SELECT_質量.Rows.Count; i++)
             {
@@ -567,6 +567,7 @@ SELECT ENQUIRY_DATA_TEMPLATE_" + TEMPLATE + @".INQUIRY_ID
 ,ISNULL(ENQUIRY_DATA_TEMPLATE_" + TEMPLATE + "." + SELECT_質量.Rows[i]["ITEM_CODE"] + ", '0') AS " + SELECT_質量.Rows[i]["ITEM_CODE"];
             }
             SELECT += @"
+,INQUIRY_YEAR,INQUIRY_MONTH, ENQUIRY_LAST_UPDATER AS __D
 FROM BridaNix.dbo.ENQUIRY_DATA_TEMPLATE_" + TEMPLATE + @"
 LEFT JOIN BridaNix.dbo.INI_STAFF_DATA ON INI_STAFF_DATA.STAFF_ID = ENQUIRY_DATA_TEMPLATE_" + TEMPLATE + @".STAFF_ID";
 
@@ -581,8 +582,8 @@ LEFT JOIN BridaNix.dbo.INI_STAFF_DATA ON INI_STAFF_DATA.STAFF_ID = ENQUIRY_DATA_
                 SELECT += @"
 WHERE DEPT_CODE IN (";
                 for (int i = 0; i < ls.Count - 1; i++)
-                    SELECT += ls[i] + @", ";
-                SELECT += ls[ls.Count - 1] + @")";
+                    SELECT += "'" + ls[i] + @"', ";
+                SELECT += "'" + ls[ls.Count - 1] + @"')";
             }
 
             SELECT += @"
@@ -602,7 +603,7 @@ ORDER BY SHOW_SEQ
 ").Tables[0];
             DataTable TableWes_tb = new Data().Inquiry(@"
 SELECT * FROM BridaNix.dbo.ENQUIRY_DATA_TEMPLATE_" + TEMPLATE).Tables[0];
-            SELECT_質量_SUM[] new_data = new SELECT_質量_SUM[table_質量.Select(" ITEM_TYPE<> '3'").Length];
+            SELECT_質量_SUM[] new_data = new SELECT_質量_SUM[table_質量.Select(" ITEM_TYPE<> 'Text'").Length];
 
             int index1 = 0, index2 = 0;
             for (index2 = 0; index2 < table_質量.Rows.Count; index2++)
