@@ -63,6 +63,17 @@ CREATE TABLE procedures (name TEXT PRIMARY KEY, body TEXT);
 
 
 -- ==== MsgX ====
+-- Messages (userID = Staff.sdid); feedback and its time stay NULL until answered; adminDeleted = 1: removed from the admin's list.
+CREATE TABLE message (ID int PRIMARY KEY, userID int, messageTime TEXT, message TEXT, feedbackTime TEXT, feedback TEXT,
+  adminDeleted int NOT NULL DEFAULT 0);
+INSERT INTO message (ID, userID, messageTime, message, feedbackTime, feedback) VALUES
+  (1, 3, '2024-05-06 09:15:00', '打印机经常卡纸，请安排维修', '2024-05-06 14:20:00', '已联系厂家，明天上门维修'),
+  (2, 2, '2024-05-07 10:30:00', '研发部申请增加一台测试服务器', NULL, NULL),
+  (3, 3, '2024-05-08 16:45:00', '内网登录偶尔很慢', NULL, NULL);
+-- the page's list: the message with its author's work number, name and department (from R_Staff)
+CREATE VIEW R_Message AS SELECT m.ID, s.workNumber, s.Name, s.department, m.messageTime, m.message, m.feedbackTime,
+  m.feedback, m.userID, m.adminDeleted
+FROM message m JOIN R_Staff s ON s.ID = m.userID;
 
 
 -- ==== View23 ====

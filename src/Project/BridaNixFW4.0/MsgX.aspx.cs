@@ -16,7 +16,7 @@ namespace BridaNix
                 if (ViewState[ProtectedText.Get(7628)] == null) { return; }
 
                 string myOrgId = ((DataTable)ViewState[ProtectedText.Get(7628)]).Rows[0][ProtectedText.Get(2256)].ToString();
-                if (myOrgId != ClientQueryString) { Response.Write(ProtectedText.Get(198)); }
+                if (myOrgId != ClientQueryString.TrimStart('?')) { Response.Write(ProtectedText.Get(198)); }
                 if (myOrgId == ProtectedText.Get(8070) || myOrgId == ProtectedText.Get(8518))
                 {
                     queryPart.Visible = false;
@@ -54,7 +54,7 @@ namespace BridaNix
             { 
                 bool flag = false;
                 int currentPrivilege = (int)((DataTable)ViewState[ProtectedText.Get(7628)]).Rows[0][ProtectedText.Get(2256)];
-                int myId = (int)((DataTable)ViewState[ProtectedText.Get(7628)]).Rows[0][ProtectedText.Get(1976)];
+                string myId = (string)((DataTable)ViewState[ProtectedText.Get(7628)]).Rows[0][ProtectedText.Get(3300)];
                 for (int i = 0; i < GridViewMessage.Rows.Count; i++)
                 {
                     System.Web.UI.WebControls.CheckBox cb = (System.Web.UI.WebControls.CheckBox)GridViewMessage.Rows[i].FindControl(ProtectedText.Get(2766));
@@ -62,7 +62,7 @@ namespace BridaNix
                     {
                         flag = true;
                         int id = (int)GridViewMessage.DataKeys[i][ProtectedText.Get(1976)];
-                        if (currentPrivilege == 1 && myId != id)
+                        if (currentPrivilege == 1 && myId != (string)GridViewMessage.DataKeys[i][ProtectedText.Get(3300)])
                         {
                             new Data().Edit(ProtectedText.Get(8574) + id);
                         }
