@@ -29,7 +29,7 @@ namespace BridaNix
                 Response.Write("<script>opener.parent.document.getElementById('textUsrFlag').value='1';</script>");
             }
 
-            LoadTreeView(0, null, new Data().Inquiry("select s.prjID,s.itemName from template t, setValue s where t.prjID=s.prjID and s.gpsID='gtemplateConfigValue'").Tables[0]);
+            LoadTreeView(0, null, new Data().Inquiry("select s.prjID,s.itemName,t.parentID from template t, setValue s where t.prjID=s.prjID and s.gpsID='gtemplateConfigValue' order by t.tmplOrder").Tables[0]);
             TreeViewTemplate.Nodes[0].SelectAction = TreeNodeSelectAction.None;
             if (TreeViewTemplate.Nodes[0].ChildNodes.Count == 0) return;
             TreeViewTemplate.Nodes[0].ChildNodes[0].Select();
@@ -434,7 +434,7 @@ namespace BridaNix
             string s2 = "update template set tmplOrder=" + tempNode1 + " where prjID = " + preNodeID;
             new Data().Edit(s2);
             TreeViewTemplate.Nodes.Clear();
-            LoadTreeView(0, null, new Data().Inquiry("select s.prjID,s.itemName from template t, setValue s where t.prjID=s.prjID and s.gpsID='gtemplateConfigValue'").Tables[0]);
+            LoadTreeView(0, null, new Data().Inquiry("select s.prjID,s.itemName,t.parentID from template t, setValue s where t.prjID=s.prjID and s.gpsID='gtemplateConfigValue' order by t.tmplOrder").Tables[0]);
             TreeViewTemplate.ExpandAll();
             (new Utils().FindNodeByNodeText(node.Text, TreeViewTemplate.Nodes)).Select();
 
@@ -455,7 +455,7 @@ namespace BridaNix
             string s2 = "update template set tmplOrder=" + tempNode1 + " where prjID = " + nextNodeID;
             new Data().Edit(s2);
             TreeViewTemplate.Nodes.Clear();
-            LoadTreeView(0, null, new Data().Inquiry("select s.prjID,s.itemName from template t, setValue s where t.prjID=s.prjID and s.gpsID='gtemplateConfigValue'").Tables[0]);
+            LoadTreeView(0, null, new Data().Inquiry("select s.prjID,s.itemName,t.parentID from template t, setValue s where t.prjID=s.prjID and s.gpsID='gtemplateConfigValue' order by t.tmplOrder").Tables[0]);
             TreeViewTemplate.ExpandAll();
             (new Utils().FindNodeByNodeText(node.Text, TreeViewTemplate.Nodes)).Select();
 
@@ -466,7 +466,7 @@ namespace BridaNix
         {
 
             DataView dv2 = new DataView(originTable);
-            dv2.RowFilter = "prjID=" + parentId.ToString();
+            dv2.RowFilter = "parentID=" + parentId.ToString();
             DataView dv = dv2;
             foreach (DataRowView drv in dv)
             {
@@ -489,7 +489,7 @@ namespace BridaNix
             DataTable dt = new Data().Inquiry("select fillTime from wesfield where tmplID='" + EscapeSql(nodeText) + "'").Tables[0];
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                string fileNameHtm = Convert.ToDateTime(dt.Rows[i]["fillTime"]).ToString("yyyyMMdd");
+                string fileNameHtm = Convert.ToDateTime(dt.Rows[i]["fillTime"]).ToString("yyyy-MM-dd HH:mm:ss");
                 string fileNameLog = new Utils().GetTimeString(fileNameHtm) + ".htm";
                 string fileNameBin = new Utils().GetTimeString(fileNameHtm) + "_const.txt";
                 string filePathLog = Server.MapPath(@"data\log\" + fileNameLog);
