@@ -31,7 +31,7 @@ namespace BridaNix
 			
 			ViewState["Staff"] = new Auth().GetValidatedStaffTable();
 			if (ViewState["Staff"] == null) return;
-			if (((DataTable)ViewState["Staff"]).Rows[0]["ApplicationId"].ToString() != ClientQueryString)
+			if (((DataTable)ViewState["Staff"]).Rows[0]["ApplicationId"].ToString() != ClientQueryString.TrimStart('?'))
 				Response.Write("Authentication Error.");
 			
 			LoadTemplates();
@@ -55,12 +55,12 @@ namespace BridaNix
 		{
             int ApplicationId = (int)Staff.Rows[0]["ApplicationId"];
             int AdminLevel = (int)Staff.Rows[0]["AdminLevel"];
-            string strSql = "SELECT [FieldList].[FieldListId], [FieldList].[Explorer], [FieldList].[BatchName], " +
+            string strSql = "SELECT [FieldList].[FieldListId], [FieldList].[ApplicationId], [FieldList].[Explorer], [FieldList].[BatchName], " +
                 "[FieldList].[UploadTime], [Template].[TemplateName], [FieldList].[Note] " +
                 "FROM [FieldList],[Template] WHERE [FieldList].[TemplateId] = [Template].[TemplateId] ";
 			if(AdminLevel == 2)
 				strSql += "AND [FieldList].[ApplicationId] = "+ApplicationId;
-			strSql += "ORDER BY [UploadTime] DESC";
+			strSql += " ORDER BY [UploadTime] DESC";
 			DataSet ds = new Data().Inquiry(strSql);
 			DataTable dt = ds.Tables[0];
 			return dt;
@@ -138,7 +138,7 @@ namespace BridaNix
 					string Note = TextAreaNote.Value;
 					string strInEpSql =
 						"INSERT INTO [FieldList] ([FieldListId], [ApplicationId], [BatchName], [TemplateId], [UploadTime], [Note]) VALUES (" +
-						FieldListId + "," + ApplicationId + ",'" + EscapeSql(BatchName) + "', '" + EscapeSql(TemplateName) + "', '" + uploadTime + "','" + EscapeSql(Note) +
+						FieldListId + "," + ApplicationId + ",'" + EscapeSql(BatchName) + "', '" + DropDownListTemplate.SelectedValue + "', '" + uploadTime + "','" + EscapeSql(Note) +
 						"')";
 					new Data().Edit(strInEpSql);
 
@@ -201,7 +201,7 @@ namespace BridaNix
             if (CurrentUserAdminLevel == 2 &&
                 !new Utils().DepartmentIsInEditorDepartment(Ws, CurrentUser, DepartmentTable))
             {
-                ErrorMessage = "You don't have authority to insert \'" + Ws + "\' 's data.";
+                ErrorMessage = "You don\\'t have authority to insert \\'" + Ws + "\\' \\'s data.";
                 return false;
             }
 

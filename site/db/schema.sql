@@ -57,6 +57,24 @@ CREATE TABLE procedures (name TEXT PRIMARY KEY, body TEXT);
 
 
 -- ==== Upld12 ====
+-- Data templates: [Template] lists them; the table named after a template lists its own columns (ws_status_level);
+-- `_<name>` is its download (Xh, the workbook's header line, drawn from that list); uploaded rows go to FieldList_<id>.
+CREATE TABLE [Template] (TemplateId int PRIMARY KEY, TemplateName TEXT);
+INSERT INTO [Template] VALUES (1, '水质监测');
+CREATE TABLE [水质监测] (ws_status_level TEXT, SortPriority int);
+INSERT INTO [水质监测] VALUES ('PH', 1), ('Turbidity', 2);
+CREATE VIEW [_水质监测] AS SELECT 'Department' || char(9) || 'TestDate' || char(9) || 'Ws' || char(9) || 'Week' || char(9) || 'TestPhase'
+  || (SELECT group_concat(char(9) || ws_status_level, '') FROM (SELECT ws_status_level FROM [水质监测] ORDER BY SortPriority)) AS Xh;
+CREATE TABLE FieldList_1 (FieldListId int PRIMARY KEY, Department TEXT, Week int, TestPhase int, PH TEXT, Turbidity TEXT);
+-- upload batches (UploadTime: yyyy-MM-dd HH:mm:ss)
+CREATE TABLE FieldList (FieldListId int PRIMARY KEY, ApplicationId int, Explorer TEXT, BatchName TEXT, TemplateId int,
+  UploadTime TEXT, Note TEXT);
+-- Department: the departments of StaffDepartment (sdid, name, parentid) with their workbook code and date format;
+-- Ws is the department's name.
+CREATE TABLE DepartmentData (sdid int PRIMARY KEY, Department TEXT, DateTimeFormat TEXT);
+INSERT INTO DepartmentData VALUES (1, 'HQ', 'yyyy-MM-dd'), (2, 'RD', 'yyyy-MM-dd'), (3, 'DEV1', 'yyyy-MM-dd'), (4, 'MKT', 'yyyy/MM/dd');
+CREATE VIEW Department AS SELECT s.sdid, s.name, s.parentid, s.orderid, d.Department, d.DateTimeFormat, s.name AS Ws
+  FROM StaffDepartment s LEFT JOIN DepartmentData d ON d.sdid = s.sdid;
 
 
 -- ==== Mng12 ====
