@@ -103,14 +103,9 @@ INSERT INTO procedures VALUES ('cDeleteGaTable',
 
 
 -- ==== Upld12 ====
--- Data templates: [Template] lists them; the table named after a template lists its own columns (ws_status_level);
--- `_<name>` is its download (Xh, the workbook's header line, drawn from that list); uploaded rows go to FieldList_<id>.
-CREATE TABLE [Template] (TemplateId int PRIMARY KEY, TemplateName TEXT);
-INSERT INTO [Template] VALUES (1, '水质监测');
-CREATE TABLE [水质监测] (ws_status_level TEXT, SortPriority int);
-INSERT INTO [水质监测] VALUES ('PH', 1), ('Turbidity', 2);
-CREATE VIEW [_水质监测] AS SELECT 'Department' || char(9) || 'TestDate' || char(9) || 'Ws' || char(9) || 'Week' || char(9) || 'TestPhase'
-  || (SELECT group_concat(char(9) || ws_status_level, '') FROM (SELECT ws_status_level FROM [水质监测] ORDER BY SortPriority)) AS Xh;
+-- Data templates: [Template] (the Tmpl section's view) lists them; the table named after a template lists its own
+-- columns (ws_status_level: its test points); `_<name>` is its download (Tmpl section); uploaded rows go to FieldList_<id>.
+CREATE VIEW [水质监测] AS SELECT 检测点名称 AS ws_status_level, 顺序号 AS SortPriority FROM wesfield WHERE tmplID = '水质监测';
 CREATE TABLE FieldList_1 (FieldListId int PRIMARY KEY, Department TEXT, Week int, TestPhase int, PH TEXT, Turbidity TEXT);
 -- upload batches (UploadTime: yyyy-MM-dd HH:mm:ss)
 CREATE TABLE FieldList (FieldListId int PRIMARY KEY, ApplicationId int, Explorer TEXT, BatchName TEXT, TemplateId int,
