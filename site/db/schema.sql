@@ -48,6 +48,9 @@ CREATE TABLE procedures (name TEXT PRIMARY KEY, body TEXT);
 
 
 -- ==== Staff12 ====
+-- A department's staff name it: renaming the department carries them along (as a cascading relation would).
+CREATE TRIGGER StaffDepartmentRename AFTER UPDATE OF name ON StaffDepartment
+BEGIN UPDATE Staff SET department = new.name WHERE department = old.name; END;
 
 
 -- ==== LogX ====

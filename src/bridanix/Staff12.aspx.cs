@@ -83,7 +83,7 @@ namespace BridaNix
                 // 当用户直接通过浏览器地址栏访问页面时
                 if (utype != ClientQueryString)
                 {
-                    Response.Write("<script language='javascript'>window.parent.location.href='MainFrame.aspx';</script>");
+                    Response.Write("<script language='javascript'>window.parent.location.href='index.aspx';</script>");
                 }
 
                 This_instance(0, null, new Data().Inquiry("select * from StaffDepartment;").
@@ -159,7 +159,7 @@ namespace BridaNix
         protected void ButtonQuery_Click(object sender, EventArgs e)
         {
             ((DataTable)ViewState["StaffTableInDepartment"]).DefaultView.RowFilter =
-                            DropDownListQuery.SelectedValue + "like'%" + TextBoxQuery.Text + "'";
+                            DropDownListQuery.SelectedValue + " like '%" + TextBoxQuery.Text + "'";
 
             ViewState["StaffTableInDepartment"] = ((DataTable)ViewState["StaffTableInDepartment"]).DefaultView.ToTable();
 
@@ -814,7 +814,7 @@ namespace BridaNix
             //获取添加的根部门名称：
             string departmentName = textRootNode.Value;
 
-            if (!OK_NotExistDepartment(departmentName)) { return; }
+            if (!OK_NotExistDepartment(departmentName, addRootNodeCheck, addRootNodeTips, addRootNodeMessage)) { return; }
 
             DataTable dt1 = new Data().Inquiry("select MAX(sdid) from StaffDepartment;").Tables[0];
 
@@ -853,12 +853,12 @@ namespace BridaNix
             //获取添加的子级部门名称：
             string departmentName = textChildNode.Value;
 
-            if (!OK_NotExistDepartment(departmentName)) { return; }
+            if (!OK_NotExistDepartment(departmentName, addChildNodeCheck, addChildNodeTips, addChildNodeMessage)) { return; }
 
 
             DataTable dt1 = new Data().Inquiry("select MAX(sdid) from StaffDepartment;").Tables[0];
 
-            DataTable dt2 = new Data().Inquiry("select COUNT(*) from StaffDepartment where parentid=0;").Tables[0];
+            DataTable dt2 = new Data().Inquiry("select COUNT(*) from StaffDepartment where parentid=" + TreeViewDepartment.SelectedValue + ";").Tables[0];
 
 
             int did = dt1.Rows[0][0].ToString() == "" ? 1 : ((int)dt1.Rows[0][0]) + 1;
@@ -1107,6 +1107,8 @@ namespace BridaNix
 
             dv.RowFilter = "parentid=" + parentid;
 
+            dv.Sort = "orderid";
+
             foreach (DataRowView drv in dv)
             {
                 TreeNode nd = new TreeNode();
@@ -1304,7 +1306,7 @@ namespace BridaNix
         /// <summary>
         /// 判断部门名称是否为空或已存在：
         /// </summary>
-        private bool OK_NotExistDepartment(string departmentName)
+        private bool OK_NotExistDepartment(string departmentName, HtmlImage addChildNodeCheck, HtmlGenericControl addChildNodeTips, HtmlGenericControl addChildNodeMessage)
         {
             string strSql;
 
@@ -1342,10 +1344,10 @@ namespace BridaNix
 
             if (departmentName == "")
             {
-                addChildNodeCheck.Src = "image/prompt09.png";
-                addChildNodeTips.InnerText = "部门不能为空。";
-                addChildNodeMessage.Attributes.Add("class", "alert alert-danger alert-dismissible fade show");
-                addChildNodeMessage.Style.Add("display", "block");
+                editNodeCheck.Src = "image/prompt09.png";
+                editNodeTips.InnerText = "部门不能为空。";
+                editNodeMessage.Attributes.Add("class", "alert alert-danger alert-dismissible fade show");
+                editNodeMessage.Style.Add("display", "block");
 
                 return false;
             }
@@ -1357,10 +1359,10 @@ namespace BridaNix
                 return true;
             }
 
-            addChildNodeCheck.Src = "image/prompt09.png";
-            addChildNodeTips.InnerText = "部门已经存在。";
-            addChildNodeMessage.Attributes.Add("class", "alert alert-danger alert-dismissible fade show");
-            addChildNodeMessage.Style.Add("display", "block");
+            editNodeCheck.Src = "image/prompt09.png";
+            editNodeTips.InnerText = "部门已经存在。";
+            editNodeMessage.Attributes.Add("class", "alert alert-danger alert-dismissible fade show");
+            editNodeMessage.Style.Add("display", "block");
 
             return false;
         }
