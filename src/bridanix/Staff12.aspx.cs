@@ -81,7 +81,7 @@ namespace BridaNix
                 string utype = ((DataTable)ViewState["ValidatedStaffTable"]).Rows[0]["isvalidated"].ToString();
 
                 // 当用户直接通过浏览器地址栏访问页面时
-                if (utype != ClientQueryString)
+                if (utype != ClientQueryString.TrimStart('?'))
                 {
                     Response.Write("<script language='javascript'>window.parent.location.href='index.aspx';</script>");
                 }
