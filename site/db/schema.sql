@@ -72,6 +72,14 @@ CREATE TABLE procedures (name TEXT PRIMARY KEY, body TEXT);
 
 
 -- ==== Role ====
+-- Rights (ID is RightID: the grids key on ID). xwsl_Role holds department (xm) + the right's row; 'BaiGuo' lists the rights that can be added.
+CREATE TABLE xwsl_UnRole (RightID int PRIMARY KEY, Code TEXT, Name TEXT, ID int AS (RightID));
+INSERT INTO xwsl_UnRole VALUES (1, 'A01', '登录日志'), (2, 'A02', '部门与员工'), (3, 'A03', '部门权限'), (4, 'A04', '监测模板'),
+  (5, 'A05', '数据上传'), (6, 'A06', '查询数据'), (7, 'A07', '受注データ'), (8, 'A08', '留言反馈'), (9, 'A09', '修改密码'),
+  (10, 'A10', '数据备份'), (11, 'A11', '系统信息'), (12, 'A12', '主页');
+CREATE TABLE xwsl_Role (xm TEXT, RightID int, Code TEXT, Name TEXT, ID int);
+INSERT INTO xwsl_Role SELECT 'BaiGuo', * FROM xwsl_UnRole;
+INSERT INTO xwsl_Role SELECT '研发部', * FROM xwsl_UnRole WHERE RightID IN (1, 9);
 
 
 -- ==== Backup ====

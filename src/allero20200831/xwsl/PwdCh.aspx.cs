@@ -24,7 +24,7 @@ namespace BridaNix
             if (ViewState["Table"] == null)
                 return;
             string position = ((DataTable)ViewState["Table"]).Rows[0]["Position"].ToString();
-            if (position !=ClientQueryString)
+            if (position !=ClientQueryString.TrimStart('?'))
                 Response.Write("-1");//Unauthorized login;//用户越权登录
         }
         protected void ButtonOk_Click(object sender, EventArgs e)
@@ -63,9 +63,9 @@ namespace BridaNix
                 return;
             }
             string sign = new Utils().GetSign(txtNewPwd.Value);
-            new Data().Edit("UPDATE xwsl_Staff SET Sign = N'" + sign + "' WHERE ID = " + id);
+            new Data().Edit("UPDATE Staff SET sign = N'" + sign + "' WHERE sdid = " + id);
             new Utils().WebMessageBox2(UpdatePanelMain, "密码已更改");
-            new Utils().ScriptExecute2(UpdatePanelMain, "window.open(\"Login.aspx\")");
+            new Utils().ScriptExecute2(UpdatePanelMain, "window.open(\"Default.aspx\")");
         }
         protected void ButtonCancel_Click(object sender, EventArgs e)
         {

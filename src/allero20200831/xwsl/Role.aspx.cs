@@ -74,7 +74,7 @@ namespace BridaNix
                 {
                     flag = true;
                     string rightID = GridViewRole1.DataKeys[i]["ID"].ToString();
-                    new Data().Edit("DELETE xwsl_Role WHERE RightID = '" + rightID + "'");
+                    new Data().Edit("DELETE xwsl_Role WHERE RightID = '" + rightID + "' AND xm = N'" + TreeViewRole.SelectedValue.Replace("'", "''") + "'");
                 }
             }
             if (!flag)
