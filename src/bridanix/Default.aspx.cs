@@ -105,12 +105,14 @@ namespace BridaNix
             new Utils().ScriptExecute1(this.Page, "ChangeImageRandomCode()");
         }
 
+        private static readonly object recordLock = new object();
+
         private void RecordLogin(string strUser, string isSuccess, string workNumber, string department)
         {
             string ip = (Request.ServerVariables["HTTP_X_FORWARDED_FOR"] == null) ? Request.ServerVariables["REMOTE_ADDR"] : Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
             new System.Threading.Thread(new System.Threading.ThreadStart(delegate
             {
-                WriteLoginRecord(strUser, isSuccess, workNumber, department, ip);
+                lock (recordLock) WriteLoginRecord(strUser, isSuccess, workNumber, department, ip);
             })).Start();
         }
 

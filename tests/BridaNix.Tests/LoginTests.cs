@@ -36,6 +36,8 @@ namespace BridaNix.Tests
             Assert.Contains("请输入账号", Try(b, "", "admin123", "1"));
             Assert.Contains("您的账号已被禁用", Try(b, "0004", "staff123", "1"));
             Assert.Equal("0", WaitForLogin("0004").Rows[0]["isSuccess"]);
+            for (int i = 0; i < 100 && site.Query("select * from login where isSuccess='0'").Rows.Count < 4; i++) Thread.Sleep(100);
+            Assert.Equal(4, site.Query("select * from login where isSuccess='0'").Rows.Count);
         }
 
         [Fact]
