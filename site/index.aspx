@@ -5,6 +5,7 @@
     <meta charset="utf-8" />
     <title>BridaNix</title>
     <link href="lib/bootstrap.min.css" rel="stylesheet" />
+    <style>#navbarUl a { color: #fff; margin-right: 1em; text-decoration: none; }</style>
 </head>
 <body>
     <form id="form1" runat="server">
