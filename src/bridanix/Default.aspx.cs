@@ -93,6 +93,7 @@ namespace BridaNix
                     Response.Redirect("index.aspx");
                     break;
                 case 4:
+                case 5:
                     showTip("您的账号已被禁用，请联系管理员核实！");
                     RecordLogin(strUser, "0", null, null);
                     break;

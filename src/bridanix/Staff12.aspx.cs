@@ -270,10 +270,10 @@ namespace BridaNix
                         continue;
                     }
 
-                    new Data().Edit("Update Staff Set isvalidated=2 where sdid=" + sdid + ";");
-
                     if (sdid != "1")
                     {
+                        new Data().Edit("Update Staff Set isvalidated=5 where sdid=" + sdid + ";");
+
                         ((DataTable)ViewState["StaffTableInDepartment"]).Rows.
                             Remove(((DataTable)ViewState["StaffTableInDepartment"]).Select("sdid=" + sdid)[0]);
                     }
@@ -963,7 +963,7 @@ namespace BridaNix
 
             if (CalcDataSource(TreeViewDepartment.SelectedNode.Text,
                                staffTable,
-                               staffDepartmentTable).Select("isvalidated<>2").Count() > 0)
+                               staffDepartmentTable).Select("isvalidated<>5").Count() > 0)
             {
                 new Utils().WebMessageBox2(UpdatePanelMain, "该部门及其子级部门中存在员工数据，禁止删除。");
                 return;

@@ -45,7 +45,7 @@ namespace BridaNix.Tests
             Assert.Contains("location.href='index.aspx'", a.Get("Staff12.aspx"));
             Browser m = Open("0002", "manager123", "2");
             Assert.Equal("研发部", Sel(m.Html));
-            Assert.Contains("<a id=\"LinkButtonAddRootNode\" class=\"aspNetDisabled\">", m.Html);
+            Assert.Contains("<a disabled=\"disabled\" id=\"LinkButtonAddRootNode\">", m.Html);
             string other = Select(m, "市场部");
             Assert.Equal("您没有权限浏览该部门下的员工数据。", Alert(other));
             Assert.DoesNotContain("王停用", other);
@@ -82,9 +82,11 @@ namespace BridaNix.Tests
         {
             Browser b = Open();
             Assert.Equal("根部门禁止删除。", Alert(b.PostBack("LinkButtonDeleteNode")));
-            Select(b, "市场部");
+            Select(b, "丙");
             Assert.Equal("该部门及其子级部门中存在员工数据，禁止删除。", Alert(b.PostBack("LinkButtonDeleteNode")));
-            Select(b, "乙");
+            Select(b, "乙"); // its only staff is the manager of 乙1: staff until deleted
+            Assert.Equal("该部门及其子级部门中存在员工数据，禁止删除。", Alert(b.PostBack("LinkButtonDeleteNode")));
+            b.Post(F("ButtonDelete", "", Row(b.Html, "乙员") + "CheckBoxSelect", "on"));
             Assert.DoesNotContain("乙1", Tree(b.PostBack("LinkButtonDeleteNode")));
             Assert.Null(site.Scalar("select 1 from StaffDepartment where sdid in (6,7)"));
         }
@@ -138,15 +140,35 @@ namespace BridaNix.Tests
         public void DeleteAndExportTheCheckedRows()
         {
             Browser b = Open();
-            Select(b, "丁");
-            string one = Row(b.Html, "丁一"), two = Row(b.Html, "丁二");
             Assert.Equal("请至少选择一项。", Alert(b.Post(F("ButtonDelete", ""))));
+            string page = b.Post(F("ButtonDelete", "", Row(b.Html, "管理员") + "CheckBoxSelect", "on", Row(b.Html, "王停用") + "CheckBoxSelect", "on"));
+            Assert.Contains("<td>管理员</td>", page);
+            Assert.DoesNotContain("王停用", page);
+            Assert.Equal("1,5", site.Scalar("select group_concat(isvalidated) from (select isvalidated from Staff where sdid in (1, 4) order by sdid)"));
+            Assert.DoesNotContain("index.aspx", Open().Html);
+            Browser deleted = new Browser(site);
+            deleted.Get("Default.aspx");
+            Assert.Contains("您的账号已被禁用", deleted.Post(F("txtUser", "0004", "txtPwd", "staff123", "inputRandomCode", "ABCD",
+                "CheckRandomCodeResponse", "1", "ButtonLogin", "登录")));
+            Select(b, "丁");
+            string one = Row(b.Html, "丁一");
             string xls = b.Post(F("ButtonExportStaff", "", one + "CheckBoxSelect", "on"));
             Assert.StartsWith("application/ms-excel", b.ContentType);
             Assert.Contains("丁一", xls);
             Assert.DoesNotContain("丁二", xls);
-            Assert.DoesNotContain("丁二", b.Post(F("ButtonDelete", "", two + "CheckBoxSelect", "on")));
-            Assert.Equal(2, site.Scalar("select isvalidated from Staff where sdid=9"));
+        }
+
+        [Fact]
+        public void ManagerEditingTheOwnRowSeesTheDepartmentListDisabledAndKeepsIt()
+        {
+            Browser m = Open("0002", "manager123", "2");
+            string p = Row(m.Html, "张经理");
+            string page = m.PostBack(p + "LinkButtonEdit");
+            Assert.Contains("<select name=\"" + p + "DropDownListDepartment\" disabled=\"disabled\"", page);
+            Assert.Contains("name=\"" + p + "TextBoxSign\" disabled=\"disabled\"", page);
+            // posted as a browser does: without the disabled fields
+            m.PostBack(p + "LinkButtonEdit", "", F(p + "ctl00", "张经理", p + "ctl01", "经理", p + "ctl03", "010-1002", p + "ctl04", "13800000002"));
+            Assert.Equal("经理|研发部", site.Scalar("select title||'|'||department from Staff where sdid=2"));
         }
 
         [Fact]
