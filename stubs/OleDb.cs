@@ -73,9 +73,28 @@ namespace System.Data.OleDb
 
         public int ExecuteNonQuery()
         {
+            int rows;
             using (SqliteCommand command = new SqliteCommand(Procedure(commandText, connection), connection.Sqlite))
-                return command.ExecuteNonQuery();
+                rows = command.ExecuteNonQuery();
+            AfterEdit(connection.Sqlite);
+            return rows;
         }
+
+        #region AfterEdit - SQLite triggers cannot make tables or views: after each edit, the statements that the view afterEdit yields are run.
+        private static void AfterEdit(SqliteConnection sqlite)
+        {
+            using (SqliteTransaction transaction = sqlite.BeginTransaction())
+            {
+                List<string> statements = new List<string>();
+                using (SqliteCommand command = new SqliteCommand("SELECT statement FROM afterEdit", sqlite))
+                using (IDataReader reader = command.ExecuteReader())
+                    while (reader.Read()) statements.Add(reader.GetString(0));
+                foreach (string statement in statements)
+                    using (SqliteCommand command = new SqliteCommand(statement, sqlite)) command.ExecuteNonQuery();
+                transaction.Commit();
+            }
+        }
+        #endregion
 
         #region Procedure - "execute proc args": the procedure's body from the table procedures, @1.. replaced by the arguments.
         internal static string Procedure(string sql, OleDbConnection connection)

@@ -19,7 +19,7 @@ CREATE VIEW title AS SELECT
 CREATE TABLE StaffDepartment (sdid int PRIMARY KEY, name TEXT, parentid int, orderid int);
 INSERT INTO StaffDepartment VALUES (1, '总公司', 0, 1), (2, '研发部', 1, 1), (3, '开发一组', 2, 1), (4, '市场部', 1, 2);
 
--- isvalidated: 1 admin, 2 department manager, 3 staff, 4 disabled
+-- isvalidated: 1 admin, 2 department manager, 3 staff, 4 disabled, 5 deleted (Staff12)
 CREATE TABLE Staff (sdid int PRIMARY KEY, name TEXT, title TEXT, department TEXT, officeplace TEXT,
   telephone TEXT, mobile TEXT, sign TEXT, isvalidated int);
 INSERT INTO Staff VALUES
@@ -88,17 +88,28 @@ INSERT INTO wesfield (检测点ID, tmplID, 检测点名称, 是否考核项目, 
   (3, '空气监测', 'PM25', 1, 1, '2024-05-07 10:00:00'), (4, '空气监测', 'SO2', 0, 2, '2024-05-07 10:01:00');
 CREATE TRIGGER template_rename AFTER UPDATE OF itemName ON setValue WHEN new.gpsID = 'gtemplateConfigValue' BEGIN
   UPDATE wesfield SET tmplID = new.itemName WHERE tmplID = old.itemName; END;
--- `_<template>`: the download, Xh = the workbook's header line (upload columns, then the test points in order)
-CREATE VIEW [_水质监测] AS SELECT 'Department' || char(9) || 'TestDate' || char(9) || 'Ws' || char(9) || 'Week' || char(9) || 'TestPhase'
-  || ifnull((SELECT group_concat(char(9) || 检测点名称, '') FROM (SELECT 检测点名称 FROM wesfield WHERE tmplID = '水质监测' ORDER BY 顺序号)), '') AS Xh;
-CREATE VIEW [_空气监测] AS SELECT 'Department' || char(9) || 'TestDate' || char(9) || 'Ws' || char(9) || 'Week' || char(9) || 'TestPhase'
-  || ifnull((SELECT group_concat(char(9) || 检测点名称, '') FROM (SELECT 检测点名称 FROM wesfield WHERE tmplID = '空气监测' ORDER BY 顺序号)), '') AS Xh;
-CREATE VIEW [_噪声监测] AS SELECT 'Department' || char(9) || 'TestDate' || char(9) || 'Ws' || char(9) || 'Week' || char(9) || 'TestPhase'
-  || ifnull((SELECT group_concat(char(9) || 检测点名称, '') FROM (SELECT 检测点名称 FROM wesfield WHERE tmplID = '噪声监测' ORDER BY 顺序号)), '') AS Xh;
+-- Each template has [_<name>] (its download: Xh = the workbook's header line, the upload columns then the test points in
+-- order), [<name>] (its test points, as Upld12 reads them) and FieldList_<prjID> (its uploaded rows, a column per test point).
+-- SQLite triggers cannot make tables or views: after each edit the stand-in runs the statements that afterEdit yields,
+-- which make what a template lacks and drop the views of a name that no template has any more.
+CREATE VIEW afterEdit AS
+WITH t AS (SELECT itemName AS name, quote(itemName) AS q, 'FieldList_' || prjID AS tbl FROM setValue WHERE gpsID = 'gtemplateConfigValue'),
+  o AS (SELECT lower(name) FROM sqlite_master)
+SELECT 'DROP VIEW IF EXISTS [' || name || ']' AS statement FROM sqlite_master WHERE type = 'view' AND name <> 'afterEdit'
+  AND sql LIKE '%FROM wesfield WHERE tmplID = %' AND lower(name) NOT IN (SELECT lower(name) FROM t UNION SELECT lower('_' || name) FROM t)
+UNION ALL SELECT 'CREATE VIEW IF NOT EXISTS [_' || name || '] AS SELECT ''Department'' || char(9) || ''TestDate'' || char(9) || ''Ws'''
+  || ' || char(9) || ''Week'' || char(9) || ''TestPhase'' || ifnull((SELECT group_concat(char(9) || 检测点名称, '''') FROM (SELECT 检测点名称'
+  || ' FROM wesfield WHERE tmplID = ' || q || ' ORDER BY 顺序号)), '''') AS Xh' FROM t WHERE lower('_' || name) NOT IN o
+UNION ALL SELECT 'CREATE VIEW IF NOT EXISTS [' || name || '] AS SELECT 检测点名称 AS ws_status_level, 顺序号 AS SortPriority'
+  || ' FROM wesfield WHERE tmplID = ' || q FROM t WHERE lower(name) NOT IN o
+UNION ALL SELECT 'CREATE TABLE IF NOT EXISTS [' || tbl || '] (FieldListId int PRIMARY KEY, Department TEXT, Week int, TestPhase int'
+  || ifnull((SELECT group_concat(', [' || 检测点名称 || '] TEXT', '') FROM wesfield WHERE tmplID = name), '') || ')' FROM t WHERE lower(tbl) NOT IN o
+UNION ALL SELECT 'ALTER TABLE [' || tbl || '] ADD COLUMN [' || 检测点名称 || '] TEXT' FROM t JOIN wesfield ON tmplID = name
+  WHERE lower(tbl) IN o AND lower(检测点名称) NOT IN (SELECT lower(name) FROM pragma_table_info(tbl));
 -- a template's uploaded data (FieldList_<prjID>)
 CREATE TABLE FieldList_2 (FieldListId int PRIMARY KEY, Department TEXT, Week int, TestPhase int, PM25 TEXT, SO2 TEXT);
 INSERT INTO FieldList_2 VALUES (1, 'RD', 19, 1, '35', '8');
--- cDeleteGaTable prjID: the template, its test points and its data table go
+-- cDeleteGaTable prjID: the template, its test points and its data table go (afterEdit then drops its views)
 INSERT INTO procedures VALUES ('cDeleteGaTable',
   'DELETE FROM wesfield WHERE tmplID = (SELECT itemName FROM setValue WHERE prjID = @1 AND gpsID = ''gtemplateConfigValue'');
    DELETE FROM templateNode WHERE prjID = @1; DELETE FROM setValue WHERE prjID = @1 AND gpsID = ''gtemplateConfigValue'';
@@ -106,10 +117,8 @@ INSERT INTO procedures VALUES ('cDeleteGaTable',
 
 
 -- ==== Upld12 ====
--- Data templates: [Template] (the Tmpl section's view) lists them; the table named after a template lists its own
--- columns (ws_status_level: its test points); `_<name>` is its download (Tmpl section); uploaded rows go to FieldList_<id>.
-CREATE VIEW [水质监测] AS SELECT 检测点名称 AS ws_status_level, 顺序号 AS SortPriority FROM wesfield WHERE tmplID = '水质监测';
-CREATE TABLE FieldList_1 (FieldListId int PRIMARY KEY, Department TEXT, Week int, TestPhase int, PH TEXT, Turbidity TEXT);
+-- Data templates: [Template] (the Tmpl section's view) lists them; [<name>] lists a template's test points (ws_status_level),
+-- `_<name>` is its download, uploaded rows go to FieldList_<id> (all made per template: Tmpl section).
 -- upload batches (UploadTime: yyyy-MM-dd HH:mm:ss)
 CREATE TABLE FieldList (FieldListId int PRIMARY KEY, ApplicationId int, Explorer TEXT, BatchName TEXT, TemplateId int,
   UploadTime TEXT, Note TEXT);

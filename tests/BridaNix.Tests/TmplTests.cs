@@ -62,14 +62,14 @@ namespace BridaNix.Tests
             b.PostBack("LinkButtonAddTemplate");
             b.Post(F("textTemplate", "待删除", "ButtonAddTemplateOk", "确定"));
             Select(b, "待删除");
-            string row = Row(b.Post(F("ButtonAddWesField", "添加")), "");
-            b.PostBack(row + "LinkButtonAddOk", "", F(row + "ctl00", "Hg", row + "ctl01", "1"));
+            AddTestPoint(b, "Hg");
             Assert.Equal(1L, N("select count(*) from wesfield where tmplID = '待删除'"));
             for (int i = 0; i < 9 && Tree(b.Html)[0] != "待删除"; i++) b.PostBack("LinkButtonUpNode");
             b.PostBack("LinkButtonDeleteNode"); // the first one: then the root is selected
             Assert.Equal(0L, N("select count(*) from wesfield where tmplID = '待删除'"));
             Assert.Contains("当前选中项为根节点，不允许删除！", b.PostBack("LinkButtonDeleteNode"));
             Assert.Empty(Tree(b.Get("Tmpl.aspx")).Intersect(new[] { "空气监测", "待删除" }));
+            Assert.Equal(0L, N("select count(*) from sqlite_master where name like '%待删除' or name like '%空气监测'"));
         }
 
         [Fact]
@@ -128,13 +128,35 @@ namespace BridaNix.Tests
         }
 
         [Fact]
-        public void DownloadTemplateFile()
+        public void EveryTemplateDownloadsItsWorkbookAndTakesItsUpload()
         {
             Browser b = Open();
+            b.PostBack("LinkButtonAddTemplate");
+            b.Post(F("textTemplate", "底泥监测", "ButtonAddTemplateOk", "确定"));
+            Select(b, "底泥监测");
+            AddTestPoint(b, "Cu");
+            AddTestPoint(b, "Zn");
             b.Post(F("ButtonDownloadTemplate", "下载模板"));
             string[] lines = Encoding.Unicode.GetString(b.Body).Split('\n');
             Assert.Equal("单一表格专用工作表名称是Sheet1", lines[2]);
-            Assert.StartsWith("Department\tTestDate\tWs\tWeek\tTestPhase\tPH", lines[5]);
+            Assert.Equal("Department\tTestDate\tWs\tWeek\tTestPhase\tCu\tZn", lines[5]);
+            b.PostBack("LinkButtonEditNode");
+            b.Post(F("textEditNode", "底泥", "ButtonEditNodeOk", "确定"));
+            b.Get("Tmpl.aspx");
+            Select(b, "水质监测");
+            AddTestPoint(b, "NH3");
+            foreach (string id in new[] { "1", "3", N("select prjID from setValue where itemName = '底泥'").ToString() })
+            {
+                b.Get("Upld12.aspx?1");
+                b.PostBack("LinkButtonDownloadTemplate", "", F("DropDownListTemplate", id));
+                string[] header = Encoding.Unicode.GetString(b.Body).Split('\n')[5].Split('\t');
+                Func<string, string, string[]> row = (code, ws) => new[] { code, "yyyy-MM-dd", ws, "7", "1" }.Concat(header.Skip(5)).ToArray();
+                b.Get("Upld12.aspx?1");
+                b.Post(F("DropDownListTemplate", id, "ButtonWesTbUpload", "上传"), "FileUploadWesTb", "t.xlsx",
+                    Site.Workbook(header, row("RD", "研发部"), row("HQ", "总公司")));
+                Assert.Equal(2L, N("select count(*) from FieldList_" + id + " where Week = 7"));
+            }
+            Assert.Equal(2L, N("select count(*) from FieldList_1 where NH3 = 'NH3'"));
         }
 
         [Fact]
@@ -152,6 +174,12 @@ namespace BridaNix.Tests
             Assert.Equal(5, Regex.Matches(html, "<td>N\\d+</td>").Count);
             string all = Field(html, "checkall");
             Assert.Equal(5, Regex.Matches(b.PostBack(all, "", F(all, "on")), "\\$check\" checked").Count);
+        }
+
+        private static void AddTestPoint(Browser b, string name)
+        {
+            string row = Row(b.Post(F("ButtonAddWesField", "添加")), "");
+            b.PostBack(row + "LinkButtonAddOk", "", F(row + "ctl00", name, row + "ctl01", "9"));
         }
 
         private Browser Open()

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -22,15 +21,6 @@ namespace BridaNix.Tests
             string page = b.Get("Upld12.aspx?1");
             Assert.DoesNotContain("Authentication Error.", page);
             Assert.Contains("value=\"1\">水质监测</option>", page);
-        }
-
-        [Fact]
-        public void DownloadsTheChosenTemplate()
-        {
-            Browser b = Open("0001", "admin123", "1");
-            b.PostBack("LinkButtonDownloadTemplate");
-            Assert.StartsWith("application/ms-excel", b.ContentType);
-            Assert.Contains(string.Join("\t", Header), Encoding.Unicode.GetString(b.Body));
         }
 
         [Fact]
