@@ -27,6 +27,7 @@ http {
   uwsgi_temp_path $RUN/uwsgi; scgi_temp_path $RUN/scgi;
   server {
     listen 127.0.0.1:$PORT; root $SITE; index Default.aspx;
+    location ~* ^/(db|backup)/ { return 403; }
     location / { fastcgi_pass unix:$RUN/fcgi.sock; include /etc/nginx/fastcgi_params; fastcgi_index Default.aspx;
                  fastcgi_param PATH_INFO ""; fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name; }
   }

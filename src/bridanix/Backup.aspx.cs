@@ -60,6 +60,7 @@ namespace BridaNix
             string strSourceFileName = Server.MapPath("db/db.db3");     //原始文件路径，注意要用 Server.MapPath() 函数来转换成绝对路径，否则会出错。
             string strDestinationFileName = Server.MapPath("backup/" + FileName + ".db3");  //备份文件路径。注意，备份文件路径必须是绝对路径。
             File.Copy(strSourceFileName, strDestinationFileName);
+            File.SetLastWriteTime(strDestinationFileName, DateTime.Now);   //复制会保留源文件的修改时间（Mono 以它为创建时间），改为备份的此刻
 
             //查询备份文件的创建时间和大小
             FileInfo fileInfo = new FileInfo(strDestinationFileName);

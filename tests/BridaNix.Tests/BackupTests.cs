@@ -31,6 +31,12 @@ namespace BridaNix.Tests
             b.Get("Backup.aspx");
             Assert.Contains("dbRestore", Names(Backup(b, "dbRestore")));
             Assert.True(System.IO.File.Exists(File("dbRestore")));
+            Browser anyone = new Browser(site);
+            foreach (string path in new[] { "db/db.db3", "backup/dbRestore.db3", "db/schema.sql" })
+            {
+                anyone.Get(path);
+                Assert.Equal(System.Net.HttpStatusCode.Forbidden, anyone.Status);
+            }
             site.Sqlite("update Staff set name='改名' where sdid=1");
             Assert.Contains("改名", site.Login("0001", "admin123").Get("index.aspx"));
             int row = Names(b.Get("Backup.aspx")).IndexOf("dbRestore");
@@ -60,6 +66,7 @@ namespace BridaNix.Tests
         {
             Browser b = site.Login("0001", "admin123");
             b.Get("Backup.aspx");
+            System.IO.File.SetLastWriteTime(Path.Combine(site.Root, "db", "db.db3"), DateTime.Now.AddDays(-1));
             for (int i = 0; i < 11; i++) Backup(b, "dbPage" + i);
             int count = Directory.GetFiles(Path.Combine(site.Root, "backup")).Length;
             Assert.Equal(10, Names(b.Get("Backup.aspx")).Count);
@@ -70,7 +77,7 @@ namespace BridaNix.Tests
             page = b.PostBack("GridViewBackup$ctl01$CheckBoxSelectAll", "", new Dictionary<string, string> { { "GridViewBackup$ctl01$CheckBoxSelectAll", "on" } });
             Assert.Equal(count + 1, Regex.Matches(page, "checked=\"checked\"").Count);
             Func<string, string, List<string>> query = (from, to) => Names(b.Post(new Dictionary<string, string> { { "dateTime1", from }, { "dateTime2", to }, { "ButtonQuery", "查询" } }));
-            Assert.Equal(count, query("2020-01-01", DateTime.Now.AddDays(1).ToString("yyyy-MM-dd")).Count);
+            Assert.Equal(count, query(DateTime.Now.ToString("yyyy-MM-dd"), DateTime.Now.AddDays(1).ToString("yyyy-MM-dd")).Count); // the times they were made
             Assert.Empty(query("2020-01-01", DateTime.Now.ToString("yyyy-MM-dd")));
             page = b.Get("Backup.aspx");
             string name = Names(page)[1];
