@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 namespace BridaNix.Tests
@@ -20,7 +19,6 @@ namespace BridaNix.Tests
             site.Login("0001", "admin123");
             site.Login("0002", "manager123");
             site.Login("13800000003", "staff123");
-            for (int i = 0; i < 100 && Convert.ToInt32(site.Scalar("select count(*) from login")) < 3; i++) Thread.Sleep(100);
         }
 
         [Fact]
@@ -109,7 +107,7 @@ namespace BridaNix.Tests
             Assert.Contains(name, xls);
             Assert.DoesNotContain(">ID<", xls);
 
-            while (Convert.ToInt32(site.Scalar("select count(*) from login")) < 6) { site.Login("0001", "admin123"); Thread.Sleep(300); }
+            while (Convert.ToInt32(site.Scalar("select count(*) from login")) < 6) site.Login("0001", "admin123");
             page = b.Get("LogX.aspx?1");
             page = b.PostBack(Field(page, "DropDownListPageSize"), "", F(Field(page, "DropDownListPageSize"), "5"));
             Assert.Equal(5, Rows(page).Count);

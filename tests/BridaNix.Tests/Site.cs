@@ -82,9 +82,12 @@ namespace BridaNix.Tests
         {
             Browser b = new Browser(this);
             b.Get("Default.aspx");
+            long records = Convert.ToInt64(Scalar("select count(*) from login"));
             b.Post(new Dictionary<string, string> { { "txtUser", user }, { "txtPwd", password }, { "inputRandomCode", "ABCD" },
                 { "CheckRandomCodeResponse", "1" }, { "ButtonLogin", "登录" } });
             Assert.Equal(HttpStatusCode.Found, b.Status);
+            // the login page records the login in the background
+            for (int i = 0; i < 200 && Convert.ToInt64(Scalar("select count(*) from login")) == records; i++) Thread.Sleep(50);
             return b;
         }
 
