@@ -32,7 +32,10 @@ namespace BridaNix
 			ViewState["Staff"] = new Auth().GetValidatedStaffTable();
 			if (ViewState["Staff"] == null) return;
 			if (((DataTable)ViewState["Staff"]).Rows[0]["ApplicationId"].ToString() != ClientQueryString.TrimStart('?'))
+			{
 				Response.Write("Authentication Error.");
+				Response.End();
+			}
 			
 			LoadTemplates();
 			ViewState["Record"] = GetRecordTable(((DataTable)ViewState["Staff"]));
@@ -75,7 +78,7 @@ namespace BridaNix
 		
 		protected void ButtonWesTbUpload_Click(object sender, EventArgs e)
 		{
-			if (FileUploadWesTb.HasFile)
+			if (FileUploadWesTb.HasFile && new[] { ".xls", ".xlsx" }.Contains(Path.GetExtension(FileUploadWesTb.FileName).ToLower()))
 			{
 				string uploadTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 				string FileName = new Utils().GetTimeString(uploadTime) + Path.GetExtension(FileUploadWesTb.FileName);
@@ -86,11 +89,10 @@ namespace BridaNix
 				bool OK = true;
                 try
                 {
-                    string TableName = "FieldList_" + DropDownListTemplate.SelectedValue;
                     DataTable FileTable = new Data().Excel2DataSet(path).Tables[0];
                     System.Data.DataTable FKs =
-                        new Data().Inquiry("Select Max(FieldListId) as Max from " + TableName).Tables[0];
-                    int FieldListId;
+                        new Data().Inquiry("Select Max(FieldListId) as Max from [FieldList]").Tables[0];
+                    int FieldListId; // 批量审批编号：每一行都记下它所属的批量
                     FieldListId = FKs.Rows[0][0].ToString() == "" ? 1 : (int)FKs.Rows[0][0] + 1;
                     string Msg = "";
                     for (int i = 0; i < FileTable.Rows.Count; i++)
@@ -98,7 +100,6 @@ namespace BridaNix
                         string ErrorMessage;
                         if (InsertRow(FileTable.Rows[i], FieldListId, out ErrorMessage))
                         {
-                            FieldListId++;
                             OK = false;
                         }
                         else
@@ -111,7 +112,7 @@ namespace BridaNix
                     {
                         new Utils().WebMessageBox2(UpdatePanelMain, "Total of " + FileTable.Rows.Count + " columns of the table, import success!");
                     }
-                    else if(OK)
+                    else if(!OK)
                     {
                         new Utils().WebMessageBox2(UpdatePanelMain, "Warning:" + Msg);
                     }
@@ -252,18 +253,20 @@ namespace BridaNix
 
 		protected void ButtonQuery_Click(object sender, EventArgs e)
 		{
-            if (dateTime1.Value == "")
+            DateTime time;
+            if (!DateTime.TryParse(dateTime1.Value, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
             {
                 new Utils().WebMessageBox2(UpdatePanelMain, "Please Select Time 1");
                 return;
             }
-            if (dateTime2.Value == "")
+            if (!DateTime.TryParse(dateTime2.Value, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
             {
                 new Utils().WebMessageBox2(UpdatePanelMain, "Please Select Time2");
                 return;
             }
             string myTime1 = dateTime1.Value;
             string myTime2 = dateTime2.Value;
+			ViewState["Record"] = GetRecordTable((DataTable)ViewState["Staff"]);
 			((DataTable)ViewState["Record"]).DefaultView.RowFilter = "UploadTime >= #" + myTime1 +
                 "# And UploadTime <= #" + myTime2 + "#";
 			ViewState["Record"] = ((DataTable)ViewState["Record"]).DefaultView.ToTable();
@@ -438,7 +441,8 @@ namespace BridaNix
         {
             string sqlSearch = "SELECT * FROM Department WHERE Department = '" + EscapeSql(Department) + "'";
             string DateTimeFormat = new Data().Inquiry(sqlSearch).Tables[0].Rows[0]["DateTimeFormat"].ToString();
-            return DateTime == DateTimeFormat;
+            System.DateTime date;
+            return System.DateTime.TryParseExact(DateTime, DateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
         }
 
         private static bool IsExistedWs(string Ws, string Department)

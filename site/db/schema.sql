@@ -89,7 +89,8 @@ INSERT INTO wesfield (检测点ID, tmplID, 检测点名称, 是否考核项目, 
 CREATE TRIGGER template_rename AFTER UPDATE OF itemName ON setValue WHEN new.gpsID = 'gtemplateConfigValue' BEGIN
   UPDATE wesfield SET tmplID = new.itemName WHERE tmplID = old.itemName; END;
 -- Each template has [_<name>] (its download: Xh = the workbook's header line, the upload columns then the test points in
--- order), [<name>] (its test points, as Upld12 reads them) and FieldList_<prjID> (its uploaded rows, a column per test point).
+-- order), [<name>] (its test points, as Upld12 reads them) and FieldList_<prjID> (its uploaded rows, a column per test point;
+-- FieldListId: the upload batch of FieldList that the row came in).
 -- SQLite triggers cannot make tables or views: after each edit the stand-in runs the statements that afterEdit yields,
 -- which make what a template lacks and drop the views of a name that no template has any more.
 CREATE VIEW afterEdit AS
@@ -102,12 +103,12 @@ UNION ALL SELECT 'CREATE VIEW IF NOT EXISTS [_' || name || '] AS SELECT ''Depart
   || ' FROM wesfield WHERE tmplID = ' || q || ' ORDER BY 顺序号)), '''') AS Xh' FROM t WHERE lower('_' || name) NOT IN o
 UNION ALL SELECT 'CREATE VIEW IF NOT EXISTS [' || name || '] AS SELECT 检测点名称 AS ws_status_level, 顺序号 AS SortPriority'
   || ' FROM wesfield WHERE tmplID = ' || q FROM t WHERE lower(name) NOT IN o
-UNION ALL SELECT 'CREATE TABLE IF NOT EXISTS [' || tbl || '] (FieldListId int PRIMARY KEY, Department TEXT, Week int, TestPhase int'
+UNION ALL SELECT 'CREATE TABLE IF NOT EXISTS [' || tbl || '] (FieldListId int, Department TEXT, Week int, TestPhase int'
   || ifnull((SELECT group_concat(', [' || 检测点名称 || '] TEXT', '') FROM wesfield WHERE tmplID = name), '') || ')' FROM t WHERE lower(tbl) NOT IN o
 UNION ALL SELECT 'ALTER TABLE [' || tbl || '] ADD COLUMN [' || 检测点名称 || '] TEXT' FROM t JOIN wesfield ON tmplID = name
   WHERE lower(tbl) IN o AND lower(检测点名称) NOT IN (SELECT lower(name) FROM pragma_table_info(tbl));
 -- a template's uploaded data (FieldList_<prjID>)
-CREATE TABLE FieldList_2 (FieldListId int PRIMARY KEY, Department TEXT, Week int, TestPhase int, PM25 TEXT, SO2 TEXT);
+CREATE TABLE FieldList_2 (FieldListId int, Department TEXT, Week int, TestPhase int, PM25 TEXT, SO2 TEXT);
 INSERT INTO FieldList_2 VALUES (1, 'RD', 19, 1, '35', '8');
 -- cDeleteGaTable prjID: the template, its test points and its data table go (afterEdit then drops its views)
 INSERT INTO procedures VALUES ('cDeleteGaTable',

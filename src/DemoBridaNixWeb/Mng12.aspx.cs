@@ -36,15 +36,19 @@ namespace BridaNix
                     return;
                 {
                     if ((((DataTable)ViewState["Auth"]).Rows[0]["CategoryID"]).ToString() != ClientQueryString.TrimStart('?'))
+                    {
                         Response.Write("<script language='javascript'>window.open('index.aspx','_top');</script>");
+                        Response.End();
+                    }
                 }
 
                 treeViewInquiry2SiteMap(0, null, new Data().Inquiry(@"
 SELECT * FROM BridaNix.dbo.INI_ITEM_GROUP
 ").Tables[0]);
                 TreeViewTemplate.Nodes[0].SelectAction = TreeNodeSelectAction.None;
-                if (TreeViewTemplate.Nodes[0].ChildNodes.Count != 0)
-                    TreeViewTemplate.Nodes[0].ChildNodes[0].Select();
+                if (TreeViewTemplate.Nodes[0].ChildNodes.Count == 0)
+                    return;
+                TreeViewTemplate.Nodes[0].ChildNodes[0].Select();
                 ViewState["DataTableWes_tb"] = Show_GridViewWesTb(TreeViewTemplate.SelectedNode.Text, TreeViewTemplate.SelectedValue, (DataTable)ViewState["Auth"]);
                 GridViewWesTb.DataSource = ViewState["DataTableWes_tb"];
                 GridViewWesTb.DataBind();
@@ -60,6 +64,7 @@ SELECT * FROM BridaNix.dbo.INI_ITEM_GROUP
 
         protected void ButtonQuery1_Click(object sender, EventArgs e)
         {
+            ViewState["DataTableWes_tb"] = Show_GridViewWesTb(TreeViewTemplate.SelectedNode.Text, TreeViewTemplate.SelectedValue, (DataTable)ViewState["Auth"]);
             ((DataTable)ViewState["DataTableWes_tb"]).DefaultView.RowFilter = DropDownListQuery.SelectedValue + " LIKE '%" + SqlText(TextBoxQuery.Text) + "%'";
             ViewState["DataTableWes_tb"] = ((DataTable)ViewState["DataTableWes_tb"]).DefaultView.ToTable();
             GridViewWesTb.DataSource = ViewState["DataTableWes_tb"];
@@ -79,6 +84,7 @@ SELECT * FROM BridaNix.dbo.INI_ITEM_GROUP
                 return;
             }
             string year1 = dateTime1.Value.Substring(0, 4), month1 = dateTime1.Value.Substring(5, 2), year2 = dateTime2.Value.Substring(0, 4), month2 = dateTime2.Value.Substring(5, 2);
+            ViewState["DataTableWes_tb"] = Show_GridViewWesTb(TreeViewTemplate.SelectedNode.Text, TreeViewTemplate.SelectedValue, (DataTable)ViewState["Auth"]);
             ((DataTable)ViewState["DataTableWes_tb"]).DefaultView.RowFilter = @"
 (INQUIRY_YEAR > '" + year1 + @"' OR (INQUIRY_YEAR = '" + year1 + @"' AND INQUIRY_MONTH >= '" + month1 + @"'))
 AND (INQUIRY_YEAR < '" + year2 + @"' OR (INQUIRY_YEAR = '" + year2 + @"' AND INQUIRY_MONTH <= '" + month2 + @"'))
@@ -506,7 +512,7 @@ WHERE INQUIRY_ID = " + INQUIRY_ID;
                 e.Row.Cells[2].Text = "";
                 e.Row.Cells[2].Font.Bold = true;
 
-                SELECT_質量_SUM[] sELECT_質量_Sums = Show_GridViewWesTbSum(TreeViewTemplate.SelectedNode.Text, TreeViewTemplate.SelectedValue);
+                SELECT_質量_SUM[] sELECT_質量_Sums = Show_GridViewWesTbSum(TreeViewTemplate.SelectedNode.Text, (DataTable)ViewState["DataTableWes_tb"]);
                 for (int i = 0; i < sELECT_質量_Sums.Length; i++)
                 {
                     int currIndex = sELECT_質量_Sums[i].INDEX;
@@ -594,15 +600,14 @@ ORDER BY ENQUIRY_DATA_TEMPLATE_" + TEMPLATE + @".INQUIRY_ID
             return returnTable;
         }
 
-        private static SELECT_質量_SUM[] Show_GridViewWesTbSum(string GROUP_CODE, string TEMPLATE)
+        // TableWes_tb：表格所顯示的資料（使用者可看的部門，查詢之後）
+        private static SELECT_質量_SUM[] Show_GridViewWesTbSum(string GROUP_CODE, DataTable TableWes_tb)
         {
             DataTable table_質量 = new Data().Inquiry(@"
 SELECT ITEM_CODE, ITEM_TYPE FROM BridaNix.dbo.INI_ITEM_DATA
 WHERE ITEM_GROUP = '" + GROUP_CODE + @"'
 ORDER BY SHOW_SEQ
 ").Tables[0];
-            DataTable TableWes_tb = new Data().Inquiry(@"
-SELECT * FROM BridaNix.dbo.ENQUIRY_DATA_TEMPLATE_" + TEMPLATE).Tables[0];
             SELECT_質量_SUM[] new_data = new SELECT_質量_SUM[table_質量.Select(" ITEM_TYPE<> 'Text'").Length];
 
             int index1 = 0, index2 = 0;

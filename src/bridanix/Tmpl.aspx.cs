@@ -54,6 +54,7 @@ namespace BridaNix
         protected void ButtonQuery_Click(object sender, EventArgs e)
         {
 
+            ViewState["Data"] = GetGtemplateTable(TreeViewTemplate.SelectedNode.Text);
             ((DataTable)ViewState["Data"]).DefaultView.RowFilter = DropDownListQuery.SelectedValue + "='" + TextBoxQuery.Text.Replace("'", "''") + "'";
             ViewState["Data"] = (ViewState["Data"] as DataTable).DefaultView.ToTable();
             GridViewWesField.DataSource = ViewState["Data"];
@@ -106,7 +107,7 @@ namespace BridaNix
             //更新数据库
             string gsql = "insert into wesfield(检测点ID,tmplID,检测点名称,是否考核项目,顺序号) values(" + index + ",'" + EscapeSql(tmplID) + "','" + EscapeSql(testPoint) + "'," + testType + "," + testSort + ")";
             new Data().Edit(gsql);
-            string csql = "update template set num=num+1 where tmplID='" + prjID + "' and " + index + ">0";
+            string csql = "update template set num=num+1 where prjID=" + prjID + " and " + index + ">0";
             new Data().Edit(csql);
             // 显示模板中监测点信息
             DataRow dr = ((DataTable)ViewState["Data"]).NewRow();
@@ -150,7 +151,7 @@ namespace BridaNix
                     if (string.Empty == gtID) continue; //新增行未提交
                     gtID = ToSqlInteger(gtID);
                     new Data().Edit("delete wesfield where gtID=" + gtID);
-                    new Data().Edit("update template set num=num-1 where tmplID='" + prjID + "' and num>0 and " + gtID);
+                    new Data().Edit("update template set num=num-1 where prjID=" + prjID + " and num>0 and " + gtID + ">0");
                     ((DataTable)ViewState["Data"]).Rows.Remove(((DataTable)ViewState["Data"]).Select("检测点ID=" + gtID)[0]);
                 }
 

@@ -23,15 +23,20 @@ namespace BridaNix.Tests
             Assert.Matches("<td>2</td><td[^>]*>0002</td><td[^>]*>张经理</td><td[^>]*>研发部</td>", page);
             Assert.Matches("(?s)Q_DEFECT.*Q_RETURN.*Q_NOTE.*INQUIRY_YEAR", page);
             Assert.Matches(">11</td><td[^>]*>3</td><td[^>]*>&nbsp;</td>", page);
-            Assert.Contains("window.open('index.aspx','_top')", b.Get("Mng12.aspx?3"));
+            Assert.Equal("<script language='javascript'>window.open('index.aspx','_top');</script>", b.Get("Mng12.aspx?3"));
+            site.Sqlite("update INI_ITEM_GROUP set PARENT_NO = 0 where GROUP_NO > 1"); // the first group has none under it
+            try { b.Get("Mng12.aspx?1"); Assert.Equal(System.Net.HttpStatusCode.OK, b.Status); }
+            finally { site.Sqlite("update INI_ITEM_GROUP set PARENT_NO = 1 where GROUP_NO > 1"); }
         }
 
         [Fact]
         public void ManagerSeesAndAddsOnlyInTheirDepartments()
         {
             Browser b = site.Login("0002", "manager123");
-            Assert.Equal(new[] { "2", "3" }, Ids(b.Get("Mng12.aspx?2")));
-            string page = b.Post(new Dictionary<string, string> { { "ButtonAddWesData", "新增" } });
+            string page = b.Get("Mng12.aspx?2");
+            Assert.Equal(new[] { "2", "3" }, Ids(page));
+            Assert.Matches(">7</td><td[^>]*>2</td><td[^>]*>&nbsp;</td>", page);
+            page = b.Post(new Dictionary<string, string> { { "ButtonAddWesData", "新增" } });
             Assert.Contains("您沒有權限建立 市场部 部門", Add(b, page, "0004", "王停用", "市场部", "1", "1"));
         }
 
@@ -41,7 +46,6 @@ namespace BridaNix.Tests
             Browser b = site.Login("0001", "admin123");
             b.Get("Mng12.aspx?1");
             Assert.Equal(new[] { "2" }, Ids(b.Post(new Dictionary<string, string> { { "DropDownListQuery", "NAME_OF_STAFF" }, { "TextBoxQuery", "经理" }, { "ButtonQuery1", "查詢" } })));
-            b.Get("Mng12.aspx?1");
             Assert.Contains("請選擇起始年月", Month(b, "", "2024-03"));
             Assert.Contains("請選擇截止年月", Month(b, "2024-01", ""));
             Assert.Equal(new[] { "1", "2" }, Ids(Month(b, "2024-01", "2024-03")));

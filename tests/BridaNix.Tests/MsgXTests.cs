@@ -53,9 +53,12 @@ namespace BridaNix.Tests
         {
             Browser admin = site.Login("0001", "admin123");
             admin.Get("MsgX.aspx?1");
-            string page = admin.Post(new Dictionary<string, string> { { "DropDownListQuery", "Name" }, { "TextBoxQuery", "张经理" }, { "ButtonQuery", "查询" } });
-            Assert.Contains("2", Ids(page));
-            Assert.DoesNotContain("3", Ids(page));
+            System.Func<string, string[]> query = name => Ids(admin.Post(new Dictionary<string, string> { { "DropDownListQuery", "Name" }, { "TextBoxQuery", name }, { "ButtonQuery", "查询" } }));
+            Assert.Empty(query("O'Brien"));
+            Assert.Equal(System.Net.HttpStatusCode.OK, admin.Status);
+            string[] found = query("张经理");
+            Assert.Contains("2", found);
+            Assert.DoesNotContain("3", found);
         }
 
         [Fact]
@@ -80,13 +83,13 @@ namespace BridaNix.Tests
         [Fact]
         public void OpenedRowShowsItsDetailsAndTheAnswerIsSavedAndShown()
         {
-            site.Sqlite("insert into message (ID, userID, messageTime, message) values (50, 3, '2024-06-01 08:00:00', '请开通VPN')");
+            site.Sqlite("insert into message (ID, userID, messageTime, message) values (50, 3, '2024-06-01 08:00:00', '请开通<b>VPN</b>')");
             Browser admin = site.Login("0001", "admin123");
             string page = admin.Get("MsgX.aspx?1");
             Assert.Matches("id=\"" + Row(page, 50).Replace("$", "_") + "_LinkButtonView\"[^>]*color:Red", page);
             page = admin.PostBack(Row(page, 50) + "$LinkButtonView");
             foreach (string s in new[] { "LabelID\">50<", "LabelWorkNumber1\">0003<", "LabelUserName1\">李员工<", "LabelDepartment1\">开发一组<",
-                "LabelMessage\">请开通VPN<", "LabelMessageTime\">2024-06-01 08:00:00<", "LabelFeedback\"><", "LabelFeedbackTime\"><" })
+                "LabelMessage\">请开通&lt;b&gt;VPN&lt;/b&gt;<", "LabelMessageTime\">2024-06-01 08:00:00<", "LabelFeedback\"><", "LabelFeedbackTime\"><" })
                 Assert.Contains(s, page);
             page = admin.Post(new Dictionary<string, string> { { "TextAreaFeedback", "已开通" }, { "ButtonFeedbackOk", "提交反馈" } });
             var row = site.Query("select * from message where ID=50").Rows[0];

@@ -18,6 +18,7 @@ namespace BridaNix.Tests
             Browser b = Open();
             Assert.Equal("水质监测", Tree(b.Html)[0]);
             Assert.Contains("<td>PH</td>", b.Html);
+            Assert.DoesNotContain("<td>PH</td>", b.Post(F("DropDownListQuery", "检测点名称", "TextBoxQuery", "Turbidity", "ButtonQuery", "查询")));
             string html = b.Post(F("DropDownListQuery", "检测点名称", "TextBoxQuery", "PH", "ButtonQuery", "查询"));
             Assert.Contains("<td>PH</td>", html);
             Assert.DoesNotContain("<td>Turbidity</td>", html);
@@ -150,7 +151,7 @@ namespace BridaNix.Tests
                 b.Get("Upld12.aspx?1");
                 b.PostBack("LinkButtonDownloadTemplate", "", F("DropDownListTemplate", id));
                 string[] header = Encoding.Unicode.GetString(b.Body).Split('\n')[5].Split('\t');
-                Func<string, string, string[]> row = (code, ws) => new[] { code, "yyyy-MM-dd", ws, "7", "1" }.Concat(header.Skip(5)).ToArray();
+                Func<string, string, string[]> row = (code, ws) => new[] { code, "2024-05-01", ws, "7", "1" }.Concat(header.Skip(5)).ToArray();
                 b.Get("Upld12.aspx?1");
                 b.Post(F("DropDownListTemplate", id, "ButtonWesTbUpload", "上传"), "FileUploadWesTb", "t.xlsx",
                     Site.Workbook(header, row("RD", "研发部"), row("HQ", "总公司")));

@@ -17,7 +17,7 @@ namespace BridaNix.Tests
         public void OpensForTheOwnApplicationIdWithTheTemplates()
         {
             Browser b = site.Login("0001", "admin123");
-            Assert.Contains("Authentication Error.", b.Get("Upld12.aspx?2"));
+            Assert.Equal("Authentication Error.", b.Get("Upld12.aspx?2"));
             string page = b.Get("Upld12.aspx?1");
             Assert.DoesNotContain("Authentication Error.", page);
             Assert.Contains("value=\"1\">水质监测</option>", page);
@@ -28,14 +28,17 @@ namespace BridaNix.Tests
         {
             Browser b = Open("0001", "admin123", "1");
             Assert.Contains("Please Select the Excel file!", b.Post(new Dictionary<string, string> { { "ButtonWesTbUpload", "上传" } }));
-            byte[] book = Site.Workbook(Header, new[] { "DEV1", "yyyy-MM-dd", "开发一组", "3", "1", "7.1", "5" },
-                new[] { "RD", "yyyy-MM-dd", "研发部", "x", "1", "7.2", "6" });
+            byte[] book = Site.Workbook(Header, new[] { "DEV1", "2024-05-01", "开发一组", "3", "1", "7.1", "5" },
+                new[] { "RD", "2024-05-01", "研发部", "x", "1", "7.2", "6" }, new[] { "RD", "2024-05-02", "研发部", "3", "1", "7.3", "5" });
+            Assert.Contains("Please Select the Excel file!", b.Post(new Dictionary<string, string> { { "ButtonWesTbUpload", "上传" } },
+                "FileUploadWesTb", "BatchA.txt", book));
             string page = Upload(b, "BatchA", book);
-            Assert.Contains("Error:Line2Week is not an interger", page);
+            Assert.Contains("Warning:Line2Week is not an interger", page);
             Assert.Contains(">BatchA</a>", b.PostBack(Name(page, "LinkButtonLast")));
             Assert.Equal("1|1|备注", string.Join("|", site.Query("select ApplicationId, TemplateId, Note from FieldList where BatchName='BatchA'")
                 .Rows[0].ItemArray));
             Assert.Equal(1L, site.Scalar("select count(*) from FieldList_1 where Department='DEV1' and Week=3 and PH='7.1'"));
+            Assert.Equal(2L, site.Scalar("select count(*) from FieldList_1 r join FieldList b on b.FieldListId = r.FieldListId where BatchName='BatchA'"));
             Assert.Equal(0L, site.Scalar("select count(*) from FieldList_1 where PH='7.2'"));
             string href = Regex.Match(b.Get("Upld12.aspx?1"), @"href='(upload/\d{14}\.xlsx)'>BatchA<").Groups[1].Value;
             b.Get(href);
@@ -47,10 +50,10 @@ namespace BridaNix.Tests
         {
             site.Sqlite("insert into FieldList values (900, 1, null, '管理员批', 1, '2024-06-01 08:00:00', '')");
             Browser b = Open("0002", "manager123", "2");
-            string page = Upload(b, "MgrBatch", Site.Workbook(Header, new[] { "RD", "yyyy-MM-dd", "研发部", "4", "2", "7", "1" },
-                new[] { "MKT", "yyyy/MM/dd", "市场部", "4", "2", "7", "1" }, new[] { "XX", "yyyy-MM-dd", "研发部", "4", "2", "7", "1" },
-                new[] { "RD", "2024-01-01", "研发部", "4", "2", "7", "1" }, new[] { "DEV1", "yyyy-MM-dd", "研发部", "4", "2", "7", "1" },
-                new[] { "RD", "yyyy-MM-dd", "研发部", "4", "x", "7", "1" }));
+            string page = Upload(b, "MgrBatch", Site.Workbook(Header, new[] { "RD", "2024-05-01", "研发部", "4", "2", "7", "1" },
+                new[] { "MKT", "2024/05/01", "市场部", "4", "2", "7", "1" }, new[] { "XX", "2024-05-01", "研发部", "4", "2", "7", "1" },
+                new[] { "RD", "2024/01/01", "研发部", "4", "2", "7", "1" }, new[] { "DEV1", "2024-05-01", "研发部", "4", "2", "7", "1" },
+                new[] { "RD", "2024-05-01", "研发部", "4", "x", "7", "1" }));
             Assert.Contains(@"Line2You don\'t have authority to insert \'市场部\'", page);
             Assert.Contains("Line3There is no such department in the Department Table.", page);
             Assert.Contains("Line4TestDate is not in Mongon DateTime Format.", page);
@@ -69,8 +72,9 @@ namespace BridaNix.Tests
             string file = Path.Combine(site.Root, "upload", "20250302080000.xlsx");
             File.WriteAllText(file, "x");
             Browser b = Open("0001", "admin123", "1");
-            Assert.Contains("Please Select Time 1", Query(b, "", ""));
+            Assert.Contains("Please Select Time 1", Query(b, "2025-02-30", ""));
             Assert.Contains("Please Select Time2", Query(b, "2025-03-01", ""));
+            Assert.DoesNotContain(">E1<", Query(b, "2025-03-03", "2025-03-31"));
             string page = Query(b, "2025-03-01", "2025-03-31");
             Assert.Equal(2, Regex.Matches(page, @"\$CheckBoxSelect""").Count);
             Assert.Contains("href='upload/20250302080000.xlsx'>E1<", page);

@@ -36,18 +36,23 @@ namespace BridaNix.Tests
         [Fact]
         public void MonthRangeKeepsTheRowsSoldInItAndAnEmptyMonthGivesItsMessage()
         {
-            Browser b = Choose(All);
+            Browser b = site.Login("0001", "admin123");
+            b.Get("View23.aspx?0001");
+            Assert.Contains("検索条件を選択してください。", b.Post(new Dictionary<string, string> { { "dateTime1", "2024-03" }, { "dateTime2", "2024-06" }, { "ButtonQuery", "検索" } }));
+            Choose(All, b);
             Assert.Contains("売上登録日の月を指定してください。", Query(b, "", "2024-06"));
             Assert.Contains("出荷完了日の月を指定してください。", Query(b, "2024-03", ""));
             Assert.Equal(new[] { "SO-2403", "SO-2404", "SO-2405", "SO-2406" }, Orders(Query(b, "2024-03", "2024-06")));
-            Choose(All, b);
             Assert.Equal(new[] { "SO-2411", "SO-2501" }, Orders(Query(b, "2024-11", "2025-01")));
         }
 
         [Fact]
         public void ExportHoldsExactlyTheCheckedRows()
         {
-            Browser b = Choose(All);
+            Browser b = site.Login("0001", "admin123");
+            b.Get("View23.aspx?0001");
+            Assert.Contains("あなたは一つも行を選択していません!", b.Post(new Dictionary<string, string> { { "ButtonExportWesTb", "Excel出力" } }));
+            Choose(All, b);
             b.Post(new Dictionary<string, string> { { "DropDownListTemplate", All }, { "ButtonExportWesTb", "Excel出力" } });
             Assert.Contains("あなたは一つも行を選択していません!", b.Html);
             List<string> boxes = Fields(b.Html, "$CheckBoxSelect");

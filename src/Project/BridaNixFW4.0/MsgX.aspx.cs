@@ -41,7 +41,8 @@ namespace BridaNix
 
         protected void ButtonQuery_Click(object sender, EventArgs e)
         {
-            ((DataTable)ViewState[ProtectedText.Get(8524)]).DefaultView.RowFilter = DropDownListQuery.SelectedValue + ProtectedText.Get(8562) + TextBoxQuery.Text +ProtectedText.Get(192);
+            ViewState[ProtectedText.Get(8524)] = LoadMessages(TreeViewMessage.SelectedValue, (DataTable)ViewState[ProtectedText.Get(7628)]);
+            ((DataTable)ViewState[ProtectedText.Get(8524)]).DefaultView.RowFilter = DropDownListQuery.SelectedValue + ProtectedText.Get(8562) + TextBoxQuery.Text.Replace("'", "''") +ProtectedText.Get(192);
             ViewState[ProtectedText.Get(8524)] = ((DataTable)ViewState[ProtectedText.Get(8524)]).DefaultView.ToTable();
             GridViewMessage.DataSource = ViewState[ProtectedText.Get(8524)];
             GridViewMessage.DataBind();
@@ -192,9 +193,9 @@ namespace BridaNix
                 LabelUserName1.Text = dataRow[ProtectedText.Get(7608)].ToString();
                 LabelDepartment1.Text = dataRow[ProtectedText.Get(3324)].ToString();
                 LabelMessageTime.Text = dataRow[ProtectedText.Get(8798)].ToString();
-                LabelMessage.Text = dataRow[ProtectedText.Get(8824)].ToString();
+                LabelMessage.Text = Server.HtmlEncode(dataRow[ProtectedText.Get(8824)].ToString());
                 LabelFeedbackTime.Text = dataRow[ProtectedText.Get(8842)].ToString();
-                LabelFeedback.Text = dataRow[ProtectedText.Get(8870)].ToString();
+                LabelFeedback.Text = Server.HtmlEncode(dataRow[ProtectedText.Get(8870)].ToString());
             }
         }
 
@@ -214,7 +215,7 @@ namespace BridaNix
                 dataRow[ProtectedText.Get(8842)] = time;
                 dataRow.EndEdit();
                 LabelFeedbackTime.Text = time;
-                LabelFeedback.Text = TextAreaFeedback.Value;
+                LabelFeedback.Text = Server.HtmlEncode(TextAreaFeedback.Value);
                 GridViewMessage.DataSource = ViewState[ProtectedText.Get(8524)];
                 GridViewMessage.DataBind();
             }

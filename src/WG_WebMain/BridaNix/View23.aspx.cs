@@ -35,7 +35,7 @@ namespace BridaNix
             var user = ((DataTable)ViewState["StaffTable"]).Rows[0]["StaffNum"].ToString();
             if (user != ClientQueryString.TrimStart('?'))
             {
-                Response.Write("CKClient.clear();");
+                Response.Write("<script>CKClient.clear();</script>");
             }
 
             staffInfoBind((DataTable)ViewState["StaffTable"]);
@@ -70,6 +70,12 @@ namespace BridaNix
             string start_month = dateTime1.Value.Substring(5, 2);
             string end_year = dateTime2.Value.Substring(0, 4);
             string end_month = dateTime2.Value.Substring(5, 2);
+            ViewState["WesTb"] = getData(DropDownListTemplate.SelectedItem.Text, DropDownListTemplate.SelectedValue, (String)((DataTable)ViewState["StaffTable"]).Rows[0]["StaffNum"]);
+            if (ViewState["WesTb"] == null)
+            {
+                new Utils().WebMessageBox2(this.UpdatePanelMain, "検索条件を選択してください。");
+                return;
+            }
             ((DataTable)ViewState["WesTb"]).DefaultView.RowFilter = "(売上年度>'" + start_year +
                 "' or (売上年度='" + start_year + "' and 売上月度>=" + start_month +
                 ")) and (売上年度<'" + end_year +
@@ -83,7 +89,7 @@ namespace BridaNix
         protected void ButtonExportWesTb_Click(object sender, EventArgs e)
         {
             bool anyChecked = false;
-            DataTable newTable = ((DataTable)ViewState["WesTb"]).Clone();
+            DataTable newTable = (ViewState["WesTb"] as DataTable ?? new DataTable()).Clone(); // 検索条件を選択していない時は行がない
 
             for (int i = 0; i < GridViewWesTb.Rows.Count; i++)
             {
