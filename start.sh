@@ -15,7 +15,7 @@ trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$RUN"' EXIT INT TERM
 python3 stubs/ipinfo.py "$RUN/ipinfo.port" &
 while [ ! -s "$RUN/ipinfo.port" ]; do sleep 0.1; done
 cat > "$SITE/run.config" <<CONF
-<appSettings><add key="IpInfoUrl" value="http://127.0.0.1:$(cat "$RUN/ipinfo.port")/service/getIpInfo2.php?ip=myip" /></appSettings>
+<appSettings><add key="IpInfoUrl" value="http://127.0.0.1:$(cat "$RUN/ipinfo.port")/service/getIpInfo2.php?ip=" /></appSettings>
 CONF
 
 cat > "$RUN/nginx.conf" <<CONF

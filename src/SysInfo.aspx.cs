@@ -28,18 +28,16 @@ namespace BridaNix
 
 		protected void Page_Load(object sender, EventArgs e)
 		{
+			DataTable dataTable = new Auth().GetValidatedStaffTable();
+			int num = dataTable == null ? 0 : (int)dataTable.Rows[0][StringTable.Get(2256)];
+			if (num != 1)
+			{
+				base.Response.Write(StringTable.Get(198));
+				base.Response.End();
+			}
 			if (!this.IsPostBack)
 			{
-				DataTable dataTable = new Auth().GetValidatedStaffTable();
-				if (dataTable != null)
-				{
-					int num = (int)dataTable.Rows[0][StringTable.Get(2256)];
-					if (num != 1)
-					{
-						base.Response.Write(StringTable.Get(198));
-					}
-					this.AndexLabel();
-				}
+				this.AndexLabel();
 			}
 		}
 		protected void ButtonSubmit_Click(object sender, EventArgs e)

@@ -1,12 +1,12 @@
 #!/usr/bin/env python3
 # Stand-in for the outside IP location service that the login page calls (its URL is the site's IpInfoUrl setting).
-# Answers one tab-separated line: ip, country, area, region, city, isp, worked out from the caller's address.
-import ipaddress, sys
+# Answers one tab-separated line: ip, country, area, region, city, isp, worked out from the address asked for (?ip=).
+import ipaddress, sys, urllib.parse
 from http.server import BaseHTTPRequestHandler, HTTPServer
 
 class Handler(BaseHTTPRequestHandler):
     def do_GET(self):
-        ip = ipaddress.ip_address(self.client_address[0])
+        ip = ipaddress.ip_address(urllib.parse.parse_qs(urllib.parse.urlparse(self.path).query)['ip'][0])
         if ip.is_loopback: region, isp = '本机', '本机'
         elif ip.is_private: region, isp = '局域网', '内网'
         else: region, isp = '互联网', '未知'

@@ -76,7 +76,7 @@ namespace BridaNix
 
         #region Cookie中取出票据 - getValidateTicketFromCookie(out string strUser,out string strPwdSign)
         /// <summary>
-        /// Cookie中取出票据
+        /// Cookie中取出票据（账户名；签名在Session中）
         /// </summary>
         /// <param name="strUser"></param>
         /// <param name="strPwdSign"></param>
@@ -90,7 +90,7 @@ namespace BridaNix
                 return;
             }
             strUser = cookie["user"];
-            strPwdSign = cookie["sign"];
+            strPwdSign = (string)HttpContext.Current.Session["sign"];
         }
         #endregion
     }

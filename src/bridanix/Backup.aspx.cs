@@ -23,16 +23,15 @@ namespace BridaNix
 
         protected void Page_Load(object sender, EventArgs e)
         {
+            // 判断当前人员是否属于管理员（每次请求，包括回发）
+            DataTable dt = new Auth().GetValidatedStaffTable();
+            if (dt == null || (int)dt.Rows[0]["auth"] != 1)
+            {
+                Response.Write("<script>window.location.href='index.aspx'</script>");
+                Response.End();
+            }
             if (!IsPostBack)
             {
-                // 判断当前人员是否属于管理员
-                DataTable dt = new Auth().GetValidatedStaffTable();
-                if (dt == null) return;
-                if ((int)dt.Rows[0]["auth"] != 1)
-                {
-                    Response.Write("<script>window.location.href='index.aspx'</script>");
-                }
-
                 ViewState["dt"] = Inquiry();
                 GridViewBackup.DataSource = ViewState["dt"];
                 GridViewBackup.DataBind();
@@ -52,7 +51,12 @@ namespace BridaNix
                 new Utils().WebMessageBox2(UpdatePanelMain, "请勿使用 %%%Q%%DB%%_% 作为备份文件名，这样会覆盖原始数据库文件的！");
                 return;
             }
-            if (((DataTable)ViewState["dt"]).Select("name='" + FileName + "'").Count() == 1)
+            if (Path.GetDirectoryName(Server.MapPath("backup/" + FileName + ".db3")) != Server.MapPath("backup"))
+            {
+                new Utils().WebMessageBox2(UpdatePanelMain, "备份文件名不能包含路径！");
+                return;
+            }
+            if (((DataTable)ViewState["dt"]).Select("name='" + FileName.Replace("'", "''") + "'").Count() == 1)
             {
                 new Utils().WebMessageBox2(UpdatePanelMain, "已存在相同文件名的备份文件，请修改！");
                 return;
@@ -82,7 +86,7 @@ namespace BridaNix
         {
             if (e.CommandName != "restore") return;
 
-            string FileName = GridViewBackup.Rows[int.Parse(e.CommandArgument.ToString())].Cells[2].Text;
+            string FileName = Server.HtmlDecode(GridViewBackup.Rows[int.Parse(e.CommandArgument.ToString())].Cells[2].Text);
             string sourceFileName = Server.MapPath("backup/" + FileName + ".db3");
             string destinationFileName = Server.MapPath("db/db.db3");
             File.Copy(sourceFileName, destinationFileName, true);
@@ -105,6 +109,7 @@ namespace BridaNix
 
             string value1 = dateTime1.Value;
             string value2 = dateTime2.Value;
+            ViewState["dt"] = Inquiry();
 
             ((DataTable)ViewState["dt"]).DefaultView.RowFilter = "creationTime>='" + value1 + "' and creationTime<='" + value2 + "'";
             ViewState["dt"] = ((DataTable)ViewState["dt"]).DefaultView.ToTable();
@@ -123,8 +128,8 @@ namespace BridaNix
                 {
                     isChecked = true;
                     // 删除选中的记录
-                    string name = GridViewBackup.Rows[i].Cells[2].Text;
-                    ((DataTable)ViewState["dt"]).Rows.Remove(((DataTable)ViewState["dt"]).Select("name='" + name + "'")[0]);
+                    string name = Server.HtmlDecode(GridViewBackup.Rows[i].Cells[2].Text);
+                    ((DataTable)ViewState["dt"]).Rows.Remove(((DataTable)ViewState["dt"]).Select("name='" + name.Replace("'", "''") + "'")[0]);
 
                     //删除该文件
                     string FileName = Server.MapPath("backup/" + name + ".db3");  //备份文件名
@@ -224,7 +229,7 @@ namespace BridaNix
 
             //读取备份目录下每一个文件的创建时间和大小
             DirectoryInfo dirInfo = new DirectoryInfo(Server.MapPath("backup/"));
-            FileInfo[] backupFileInfoList = dirInfo.GetFiles("db??????????????????*.db3");
+            FileInfo[] backupFileInfoList = dirInfo.GetFiles("*.db3");
             foreach (FileInfo fileInfo in backupFileInfoList)
             {
                 if (fileInfo.Name == "db_.db3") continue;

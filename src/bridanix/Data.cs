@@ -27,10 +27,16 @@ namespace BridaNix
             connection = new OleDbConnection(connectionString);
 
             connection.Open();
-            adapter = new OleDbDataAdapter(SHEET1, connection);
-            ds = new DataSet();
-            adapter.Fill(ds);
-            connection.Close();
+            try
+            {
+                adapter = new OleDbDataAdapter(SHEET1, connection);
+                ds = new DataSet();
+                adapter.Fill(ds);
+            }
+            finally
+            {
+                connection.Close();
+            }
             return ds;
         }
         #endregion
@@ -108,11 +114,17 @@ namespace BridaNix
         {
             OleDbConnection odcn = new OleDbConnection(CONNECTION);
             odcn.Open();
-            OleDbDataAdapter oda = new OleDbDataAdapter(strInquiry, odcn);
-            DataSet ods = new DataSet();
-            oda.Fill(ods);
-            odcn.Close();
-            return ods;
+            try
+            {
+                OleDbDataAdapter oda = new OleDbDataAdapter(strInquiry, odcn);
+                DataSet ods = new DataSet();
+                oda.Fill(ods);
+                return ods;
+            }
+            finally
+            {
+                odcn.Close();
+            }
         }
         #endregion
 
@@ -121,9 +133,15 @@ namespace BridaNix
         {
             OleDbConnection odcn = new OleDbConnection(CONNECTION);
             odcn.Open();
-            OleDbCommand odcmBirth = new OleDbCommand(strEdit, odcn);
-            odcmBirth.ExecuteNonQuery();
-            odcn.Close();
+            try
+            {
+                OleDbCommand odcmBirth = new OleDbCommand(strEdit, odcn);
+                odcmBirth.ExecuteNonQuery();
+            }
+            finally
+            {
+                odcn.Close();
+            }
         }
         #endregion
     }

@@ -38,7 +38,7 @@ namespace BridaNix
             string strUser = txtUser.Value;
             string strPwd = txtPwd.Value;
             string inputRandomCode = this.inputRandomCode.Value;
-            bool isCheckRandomCodeSuccess = Request.Form["CheckRandomCodeResponse"] == "1";
+            bool isCheckRandomCodeSuccess = inputRandomCode.ToUpper() == (string)Session["RandomCode"];
 
             if (strUser == "")
             {
@@ -87,7 +87,7 @@ namespace BridaNix
                 case 2:
                 case 3:
                     usercookie.Values.Add("user", strUser);//账号
-                    usercookie.Values.Add("sign", strPwdSha512);
+                    Session["sign"] = strPwdSha512;//签名只留在服务器端
                     Response.AppendCookie(usercookie);
                     RecordLogin(strUser, "1", workNumber, department);
                     Response.Redirect("index.aspx");
@@ -98,6 +98,19 @@ namespace BridaNix
                     RecordLogin(strUser, "0", null, null);
                     break;
             }
+        }
+
+        /// <summary>
+        /// 页面每次显示时换一个验证码，记在Session中供登录时核对
+        /// </summary>
+        protected string NewRandomCode()
+        {
+            const string chars = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+            Random random = new Random();
+            string code = "";
+            for (int i = 0; i < 4; i++) code += chars[random.Next(chars.Length)];
+            Session["RandomCode"] = code;
+            return code;
         }
 
         private void showTip(string tips)
@@ -123,7 +136,7 @@ namespace BridaNix
             try
             {
                 // 使用淘宝的 api http://ip.taobao.com/instructions.php
-                addrs = GetResponseString(System.Configuration.ConfigurationManager.AppSettings["IpInfoUrl"], "utf-8");
+                addrs = GetResponseString(System.Configuration.ConfigurationManager.AppSettings["IpInfoUrl"] + Uri.EscapeDataString(ip), "utf-8");
                 addrs = addrs.Split('\t')[3] + '-' + addrs.Split('\t')[4] + '-' + addrs.Split('\t')[5];
             }
             catch (Exception)

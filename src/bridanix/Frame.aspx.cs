@@ -141,6 +141,7 @@ namespace BridaNix
             }
             string startTime = dateTime1.Value;
             string endTime = dateTime2.Value;
+            ViewState["LogData"] = GetMsg(TreeViewLog.SelectedValue, (DataTable)ViewState["ValidatedStaffTable"]);
 
             ((DataTable)ViewState["LogData"]).DefaultView.RowFilter = "Time>'" + startTime + "' and Time<'" + endTime + "'";
             ViewState["LogData"] = ((DataTable)ViewState["LogData"]).DefaultView.ToTable();

@@ -158,8 +158,12 @@ namespace BridaNix
 
         protected void ButtonQuery_Click(object sender, EventArgs e)
         {
+            ViewState["StaffTableInDepartment"] = CalcDataSource(TreeViewDepartment.SelectedNode.Text,
+                                                                 new Data().Inquiry("select * from Staff;").Tables[0],
+                                                                 new Data().Inquiry("select * from StaffDepartment;").Tables[0]);
+
             ((DataTable)ViewState["StaffTableInDepartment"]).DefaultView.RowFilter =
-                            DropDownListQuery.SelectedValue + " like '%" + TextBoxQuery.Text + "'";
+                            DropDownListQuery.SelectedValue + " like '%" + TextBoxQuery.Text.Replace("'", "''") + "%'";
 
             ViewState["StaffTableInDepartment"] = ((DataTable)ViewState["StaffTableInDepartment"]).DefaultView.ToTable();
 
@@ -429,18 +433,20 @@ namespace BridaNix
 
                 new Data().Edit(sqlstr);
 
-                DataRow dr2 = ((DataTable)ViewState["StaffTableInDepartment"]).
-                    Select("name='" + name + "'")[0];
-
-                dr2.BeginEdit();
-                dr2["title"] = dr["职位"];
-                dr2["department"] = department;
-                dr2["officeplace"] = dr["办公地点"];
-                dr2["telephone"] = dr["座机"];
-                dr2["mobile"] = dr["mobile"];
-                dr2["sign"] = new Utils().GetSign(dr["签名档"].ToString());
-                dr2["isvalidated"] = 4;
-                dr2.EndEdit();
+                // 该员工不在当前部门的列表中时，列表无需更新
+                foreach (DataRow dr2 in ((DataTable)ViewState["StaffTableInDepartment"]).
+                    Select("name='" + SqlText(name) + "'"))
+                {
+                    dr2.BeginEdit();
+                    dr2["title"] = dr["职位"];
+                    dr2["department"] = department;
+                    dr2["officeplace"] = dr["办公地点"];
+                    dr2["telephone"] = dr["座机"];
+                    dr2["mobile"] = dr["mobile"];
+                    dr2["sign"] = new Utils().GetSign(dr["签名档"].ToString());
+                    dr2["isvalidated"] = 4;
+                    dr2.EndEdit();
+                }
             }
             else
             {
@@ -909,7 +915,7 @@ namespace BridaNix
             new Data().Edit(sqlstr);
 
 
-            DataRow[] rows = ((DataTable)ViewState["StaffTableInDepartment"]).Select("department='" + nd.Text + "'");
+            DataRow[] rows = ((DataTable)ViewState["StaffTableInDepartment"]).Select("department='" + nd.Text.Replace("'", "''") + "'");
 
             for (int i = 0; i < rows.Count(); i++)
             {

@@ -209,11 +209,13 @@ namespace BridaNix
         public string GetSign(string source, string secret)
         {
             Byte[] keyBytes = Encoding.GetEncoding("UTF-8").GetBytes(secret);
-            HMACSHA1 myHmacsha1 = new HMACSHA1(keyBytes);
-            myHmacsha1.ComputeHash(Encoding.GetEncoding("UTF-8").GetBytes(source));
-            Byte[] hash = myHmacsha1.Hash;
-            string sign = Convert.ToBase64String(hash);
-            return sign;
+            using (HMACSHA1 myHmacsha1 = new HMACSHA1(keyBytes))
+            {
+                myHmacsha1.ComputeHash(Encoding.GetEncoding("UTF-8").GetBytes(source));
+                Byte[] hash = myHmacsha1.Hash;
+                string sign = Convert.ToBase64String(hash);
+                return sign;
+            }
         } 
         #endregion
 

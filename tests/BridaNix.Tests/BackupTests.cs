@@ -31,6 +31,9 @@ namespace BridaNix.Tests
             b.Get("Backup.aspx");
             Assert.Contains("dbRestore", Names(Backup(b, "dbRestore")));
             Assert.True(System.IO.File.Exists(File("dbRestore")));
+            Backup(b, "周报");
+            Assert.Contains("<td>周报</td>", b.Get("Backup.aspx"));
+            System.IO.File.Delete(File("周报"));
             Browser anyone = new Browser(site);
             foreach (string path in new[] { "db/db.db3", "backup/dbRestore.db3", "db/schema.sql" })
             {
@@ -49,10 +52,14 @@ namespace BridaNix.Tests
         [Fact]
         public void MistakesGiveTheirMessages()
         {
-            Assert.Contains("window.location.href='index.aspx'", site.Login("0002", "manager123").Get("Backup.aspx"));
+            Browser m = site.Login("0002", "manager123");
+            Assert.Equal("<script>window.location.href='index.aspx'</script>", m.Get("Backup.aspx"));
             Browser b = site.Login("0001", "admin123");
-            b.Get("Backup.aspx");
+            m.Html = b.Get("Backup.aspx"); // the admin's page, left open where the manager signs in
+            Backup(m, "dbManager");
+            Assert.False(System.IO.File.Exists(File("dbManager")));
             Assert.Contains("请输入备份文件名！", Backup(b, " "));
+            Assert.Contains("备份文件名不能包含路径！", Backup(b, "db2024/12/11"));
             Assert.Contains("覆盖原始数据库文件", Backup(b, "DB"));
             Backup(b, "dbTwice");
             Assert.Contains("已存在相同文件名的备份文件，请修改！", Backup(b, "dbTwice"));
@@ -77,8 +84,8 @@ namespace BridaNix.Tests
             page = b.PostBack("GridViewBackup$ctl01$CheckBoxSelectAll", "", new Dictionary<string, string> { { "GridViewBackup$ctl01$CheckBoxSelectAll", "on" } });
             Assert.Equal(count + 1, Regex.Matches(page, "checked=\"checked\"").Count);
             Func<string, string, List<string>> query = (from, to) => Names(b.Post(new Dictionary<string, string> { { "dateTime1", from }, { "dateTime2", to }, { "ButtonQuery", "查询" } }));
-            Assert.Equal(count, query(DateTime.Now.ToString("yyyy-MM-dd"), DateTime.Now.AddDays(1).ToString("yyyy-MM-dd")).Count); // the times they were made
             Assert.Empty(query("2020-01-01", DateTime.Now.ToString("yyyy-MM-dd")));
+            Assert.Equal(count, query(DateTime.Now.ToString("yyyy-MM-dd"), DateTime.Now.AddDays(1).ToString("yyyy-MM-dd")).Count); // the times they were made
             page = b.Get("Backup.aspx");
             string name = Names(page)[1];
             page = b.Post(new Dictionary<string, string> { { "GridViewBackup$ctl03$CheckBox1", "on" }, { "ButtonDelete", "删除" } });

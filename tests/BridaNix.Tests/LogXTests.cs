@@ -64,7 +64,6 @@ namespace BridaNix.Tests
             Assert.Contains("alert('请选择起始时间')", Query(b, "", ""));
             Assert.Contains("alert('请选择终止时间')", Query(b, today.ToString("yyyy-MM-dd"), ""));
             Assert.Empty(Rows(Query(b, today.AddDays(1).ToString("yyyy-MM-dd"), today.AddDays(2).ToString("yyyy-MM-dd"))));
-            b.Get("LogX.aspx?1");
             Assert.Contains("李员工", Rows(Query(b, today.ToString("yyyy-MM-dd"), today.AddDays(1).ToString("yyyy-MM-dd"))));
         }
 

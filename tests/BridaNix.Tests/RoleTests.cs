@@ -39,8 +39,13 @@ namespace BridaNix.Tests
         [Fact]
         public void MistakesGiveTheirMessages()
         {
-            Assert.StartsWith("-1", site.Login("0002", "manager123").Get("Role.aspx?1"));
+            Browser m = site.Login("0002", "manager123");
+            Assert.Equal("-1", m.Get("Role.aspx?1"));
             Browser b = site.Login("0001", "admin123");
+            b.Get("Role.aspx?1");
+            m.Html = b.PostBack("TreeViewRole", "sel|0_0"); // the admin's page, left open where the manager signs in
+            m.Post(new Dictionary<string, string> { { "GridViewRole2$ctl04$CheckBoxSelect2", "on" }, { "ButtonAddRole", "添加" } });
+            Assert.DoesNotContain("A03", Rights("研发部"));
             b.Get("Role.aspx?1");
             Assert.Contains("此权限不能添加到当前部门", b.Post(new Dictionary<string, string> { { "GridViewRole2$ctl02$CheckBoxSelect2", "on" }, { "ButtonAddRole", "添加" } }));
             Assert.Contains("请选择要添加的权限", b.Post(new Dictionary<string, string> { { "ButtonAddRole", "添加" } }));
@@ -59,6 +64,8 @@ namespace BridaNix.Tests
             Assert.Equal(6, Regex.Matches(page.Substring(page.IndexOf("id=\"GridViewRole2\"")), "checked=\"checked\"").Count);
             page = b.Post(new Dictionary<string, string> { { "DropDownListQuery2", "Name" }, { "TextBoxQuery2", "数据" }, { "ButtonQuery2", "查询" } });
             Assert.Equal(new[] { "A05", "A10" }, Codes(page, 2));
+            page = b.Post(new Dictionary<string, string> { { "DropDownListQuery2", "Name" }, { "TextBoxQuery2", "登录" }, { "ButtonQuery2", "查询" } });
+            Assert.Equal(new[] { "A01" }, Codes(page, 2));
         }
     }
 }

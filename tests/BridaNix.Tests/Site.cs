@@ -83,8 +83,8 @@ namespace BridaNix.Tests
             Browser b = new Browser(this);
             b.Get("Default.aspx");
             long records = Convert.ToInt64(Scalar("select count(*) from login"));
-            b.Post(new Dictionary<string, string> { { "txtUser", user }, { "txtPwd", password }, { "inputRandomCode", "ABCD" },
-                { "CheckRandomCodeResponse", "1" }, { "ButtonLogin", "登录" } });
+            b.Post(new Dictionary<string, string> { { "txtUser", user }, { "txtPwd", password }, { "inputRandomCode", Browser.Code(b.Html) },
+                { "ButtonLogin", "登录" } });
             Assert.Equal(HttpStatusCode.Found, b.Status);
             // the login page records the login in the background
             for (int i = 0; i < 200 && Convert.ToInt64(Scalar("select count(*) from login")) == records; i++) Thread.Sleep(50);
@@ -144,7 +144,8 @@ namespace BridaNix.Tests
     public class Browser
     {
         private readonly Site site;
-        private readonly HttpClient client;
+        public readonly HttpClient Client;
+        public readonly CookieContainer Cookies = new CookieContainer();
         public string Page;
         public string Html;
         public HttpStatusCode Status;
@@ -154,14 +155,14 @@ namespace BridaNix.Tests
         public Browser(Site site)
         {
             this.site = site;
-            client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false });
-            client.Timeout = TimeSpan.FromMinutes(3);
+            Client = new HttpClient(new HttpClientHandler { CookieContainer = Cookies, AllowAutoRedirect = false });
+            Client.Timeout = TimeSpan.FromMinutes(3);
         }
 
         public string Get(string page)
         {
             Page = page;
-            return Read(client.GetAsync(site.Url + page).Result);
+            return Read(Client.GetAsync(site.Url + page).Result);
         }
 
         /// <summary>Posts the last page back with its hidden fields, plus the given fields (a button's name, or __EVENTTARGET...).</summary>
@@ -181,7 +182,7 @@ namespace BridaNix.Tests
                 multipart.Add(bytes, "\"" + fileField + "\"", "\"" + (fileName ?? "") + "\"");
                 content = multipart;
             }
-            return Read(client.PostAsync(site.Url + Page, content).Result);
+            return Read(Client.PostAsync(site.Url + Page, content).Result);
         }
 
         /// <summary>Posts back as a control's __doPostBack(target, argument) does.</summary>
@@ -191,6 +192,12 @@ namespace BridaNix.Tests
             all["__EVENTTARGET"] = target;
             all["__EVENTARGUMENT"] = argument;
             return Post(all);
+        }
+
+        /// <summary>The captcha code that the login page draws.</summary>
+        public static string Code(string html)
+        {
+            return Regex.Match(html, "randomCode = \"(\\w+)\"").Groups[1].Value;
         }
 
         /// <summary>The hidden fields of a page (__VIEWSTATE, __EVENTVALIDATION, ...).</summary>

@@ -148,8 +148,8 @@ namespace BridaNix.Tests
             Assert.DoesNotContain("index.aspx", Open().Html);
             Browser deleted = new Browser(site);
             deleted.Get("Default.aspx");
-            Assert.Contains("您的账号已被禁用", deleted.Post(F("txtUser", "0004", "txtPwd", "staff123", "inputRandomCode", "ABCD",
-                "CheckRandomCodeResponse", "1", "ButtonLogin", "登录")));
+            Assert.Contains("您的账号已被禁用", deleted.Post(F("txtUser", "0004", "txtPwd", "staff123", "inputRandomCode", Browser.Code(deleted.Html),
+                "ButtonLogin", "登录")));
             Select(b, "丁");
             string one = Row(b.Html, "丁一");
             string xls = b.Post(F("ButtonExportStaff", "", one + "CheckBoxSelect", "on"));
@@ -180,6 +180,10 @@ namespace BridaNix.Tests
             string msg = Alert(Open().Post(F("ButtonImportStaffOk", ""), "FileUploadStaff", "s.xlsx", xlsx));
             Assert.Equal("数据部分有误，导入的员工数据记录如下。<br/></br>第3行(姓名不能为空。)</br>第4行(无此部不存在。)", msg);
             Assert.Equal("主管|010-8", site.Scalar("select a.title||'|'||b.telephone from Staff a, Staff b where a.name='戊员' and b.name='导入'"));
+            Browser b = Open();
+            Select(b, "丙"); // 戊员 is not in the grid
+            Assert.Equal("成功导入1行员工数据记录。", Alert(b.Post(F("ButtonImportStaffOk", ""), "FileUploadStaff", "s.xlsx",
+                Site.Workbook(new[] { "姓名", "部门", "职位", "办公地点", "座机", "mobile", "签名档" }, new[] { "戊员", "戊", "主管", "", "", "", "" }))));
         }
 
         [Fact]
@@ -195,6 +199,9 @@ namespace BridaNix.Tests
             page = b.Post(F("DropDownListQuery", "title", "TextBoxQuery", "经理", "ButtonQuery", ""));
             Assert.Contains("张经理", page);
             Assert.DoesNotContain("李员工", page);
+            Assert.Contains("李员工", b.Post(F("DropDownListQuery", "title", "TextBoxQuery", "工程", "ButtonQuery", "")));
+            b.Post(F("DropDownListQuery", "title", "TextBoxQuery", "'", "ButtonQuery", ""));
+            Assert.Equal(System.Net.HttpStatusCode.OK, b.Status);
         }
 
         [Fact]

@@ -32,7 +32,11 @@ namespace BridaNix.Tests
         {
             Assert.DoesNotContain("重复刷新页面", site.Login("0001", "admin123").Get("Home.aspx"));
             Assert.Contains("重复刷新页面", site.Login("0003", "staff123").Get("Home.aspx"));
-            Assert.Contains("重复刷新页面", site.Login("0003", "staff123").Get("SysInfo.aspx"));
+            Browser staff = site.Login("0003", "staff123");
+            Assert.Equal("重复刷新页面，速度过快。<br />重复刷新页面是数据库访问频率加快，速度过快是前端点击过快。<br />请稍候再做请求。", staff.Get("SysInfo.aspx"));
+            staff.Html = site.Login("0001", "admin123").Get("SysInfo.aspx"); // the admin's page, left open where the staff member signs in
+            staff.Post(new Dictionary<string, string> { { "TextAreaAnnouncement", "员工改的公告" }, { "ButtonSubmit", "保存公告" } });
+            Assert.NotEqual("员工改的公告", site.Scalar("select text from additional where item='announcement'"));
         }
 
         [Fact]

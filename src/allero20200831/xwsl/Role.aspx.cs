@@ -26,14 +26,15 @@ namespace BridaNix
 
         protected void Page_Load(object sender, EventArgs e)
         {
+            DataTable table = new Auth().GetValidatedStaffTable();
+            int position = table == null ? 0 : (int)table.Rows[0]["Position"];
+            if (position != 1)
+            {
+                Response.Write("-1");//Unauthorized login//用户越权登录
+                Response.End();
+            }
             if (IsPostBack)
                 return;
-            DataTable table = new Auth().GetValidatedStaffTable();
-            if (table == null)
-                return;
-            int position = (int)table.Rows[0]["Position"];
-            if (position != 1)
-                Response.Write("-1");//Unauthorized login//用户越权登录
             ViewState["Table1"] = getTable("");
             GridViewRole1.DataSource = ViewState["Table1"];
             GridViewRole1.DataBind();
@@ -52,6 +53,7 @@ namespace BridaNix
         }
         protected void ButtonQuery1_Click(object sender, EventArgs e)
         {
+            ViewState["Table1"] = getTable(TreeViewRole.SelectedValue);
             ((DataTable)ViewState["Table1"]).DefaultView.RowFilter = DropDownListQuery1.SelectedValue + " LIKE '" + TextBoxQuery1.Text.Replace("'", "''") + "%'";
             ViewState["Table1"] = ((DataTable)ViewState["Table1"]).DefaultView.ToTable();
             GridViewRole1.DataSource = ViewState["Table1"];
@@ -59,6 +61,7 @@ namespace BridaNix
         }
         protected void ButtonQuery2_Click(object sender, EventArgs e)
         {
+            ViewState["Table2"] = getTable("BaiGuo");
             ((DataTable)ViewState["Table2"]).DefaultView.RowFilter = DropDownListQuery2.SelectedValue + " LIKE '" + TextBoxQuery2.Text.Replace("'", "''") + "%'";
             ViewState["Table2"] = ((DataTable)ViewState["Table2"]).DefaultView.ToTable();
             GridViewRole2.DataSource = ViewState["Table2"];
