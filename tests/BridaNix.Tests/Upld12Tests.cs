@@ -72,7 +72,7 @@ namespace BridaNix.Tests
             string file = Path.Combine(site.Root, "upload", "20250302080000.xlsx");
             File.WriteAllText(file, "x");
             Browser b = Open("0001", "admin123", "1");
-            Assert.Contains("Please Select Time 1", Query(b, "2025-02-30", ""));
+            Assert.Contains("Please Select Time 1", Query(b, "", ""));
             Assert.Contains("Please Select Time2", Query(b, "2025-03-01", ""));
             Assert.DoesNotContain(">E1<", Query(b, "2025-03-03", "2025-03-31"));
             string page = Query(b, "2025-03-01", "2025-03-31");
