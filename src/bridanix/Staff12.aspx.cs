@@ -163,7 +163,7 @@ namespace BridaNix
                                                                  new Data().Inquiry("select * from StaffDepartment;").Tables[0]);
 
             ((DataTable)ViewState["StaffTableInDepartment"]).DefaultView.RowFilter =
-                            DropDownListQuery.SelectedValue + " like '%" + TextBoxQuery.Text.Replace("'", "''") + "%'";
+                            DropDownListQuery.SelectedValue + " like '%" + SqlText(TextBoxQuery.Text) + "%'";
 
             ViewState["StaffTableInDepartment"] = ((DataTable)ViewState["StaffTableInDepartment"]).DefaultView.ToTable();
 
@@ -915,7 +915,7 @@ namespace BridaNix
             new Data().Edit(sqlstr);
 
 
-            DataRow[] rows = ((DataTable)ViewState["StaffTableInDepartment"]).Select("department='" + nd.Text.Replace("'", "''") + "'");
+            DataRow[] rows = ((DataTable)ViewState["StaffTableInDepartment"]).Select("department='" + SqlText(nd.Text) + "'");
 
             for (int i = 0; i < rows.Count(); i++)
             {
