@@ -135,8 +135,8 @@ namespace BridaNix
             odcn.Open();
             try
             {
-                OleDbCommand odcmBirth = new OleDbCommand(strEdit, odcn);
-                odcmBirth.ExecuteNonQuery();
+                OleDbCommand odcm = new OleDbCommand(strEdit, odcn);
+                odcm.ExecuteNonQuery();
             }
             finally
             {

@@ -68,8 +68,8 @@ namespace BridaNix
                 return;
             }
 
-            string strPwdSha512 = new Utils().GetSign(strPwd);
-            DataTable dt = new Auth().GetValidatedStaffTable(strUser, strPwdSha512);
+            string strPwdSign = new Utils().GetSign(strPwd);
+            DataTable dt = new Auth().GetValidatedStaffTable(strUser, strPwdSign);
             if (dt.Rows.Count == 0)
             {
                 showTip("账号或密码错误，请核对后输入。如有疑问，请联系管理员。");
@@ -87,7 +87,7 @@ namespace BridaNix
                 case 2:
                 case 3:
                     usercookie.Values.Add("user", strUser);//账号
-                    Session["sign"] = strPwdSha512;//签名只留在服务器端
+                    Session["sign"] = strPwdSign;//签名只留在服务器端
                     Response.AppendCookie(usercookie);
                     RecordLogin(strUser, "1", workNumber, department);
                     Response.Redirect("index.aspx");

@@ -115,14 +115,14 @@ namespace BridaNix
             ViewState["TrustClientAddr"] = new Data().Inquiry("select value from additional where item='TrustClientAddr'").Tables[0].Rows[0]["value"].ToString();
             ButtonSetLoginAddr.Visible = Power == "1";
             TreeViewLog.Nodes[0].Selected = true;
-            ViewState["LogData"] = GetMsg(TreeViewLog.SelectedValue, (DataTable)ViewState["ValidatedStaffTable"]);
+            ViewState["LogData"] = GetLog(TreeViewLog.SelectedValue, (DataTable)ViewState["ValidatedStaffTable"]);
             GridViewLog.DataSource = ViewState["LogData"];
             GridViewLog.DataBind();
         }
 
         protected void TreeViewLog_SelectedNodeChanged(object sender, EventArgs e)
         {
-            ViewState["LogData"] = GetMsg(TreeViewLog.SelectedValue, (DataTable)ViewState["ValidatedStaffTable"]);
+            ViewState["LogData"] = GetLog(TreeViewLog.SelectedValue, (DataTable)ViewState["ValidatedStaffTable"]);
             GridViewLog.DataSource = ViewState["LogData"];
             GridViewLog.DataBind();
         }
@@ -141,7 +141,7 @@ namespace BridaNix
             }
             string startTime = dateTime1.Value;
             string endTime = dateTime2.Value;
-            ViewState["LogData"] = GetMsg(TreeViewLog.SelectedValue, (DataTable)ViewState["ValidatedStaffTable"]);
+            ViewState["LogData"] = GetLog(TreeViewLog.SelectedValue, (DataTable)ViewState["ValidatedStaffTable"]);
 
             ((DataTable)ViewState["LogData"]).DefaultView.RowFilter = "Time>'" + startTime + "' and Time<'" + endTime + "'";
             ViewState["LogData"] = ((DataTable)ViewState["LogData"]).DefaultView.ToTable();
@@ -160,7 +160,7 @@ namespace BridaNix
             new Data().Edit(sql);
 
             ViewState["TrustClientAddr"] = textLoginAddr.Value;
-            ViewState["LogData"] = GetMsg(TreeViewLog.SelectedValue, (DataTable)ViewState["ValidatedStaffTable"]);
+            ViewState["LogData"] = GetLog(TreeViewLog.SelectedValue, (DataTable)ViewState["ValidatedStaffTable"]);
             GridViewLog.DataSource = ViewState["LogData"];
             GridViewLog.DataBind();
         }
@@ -247,8 +247,8 @@ namespace BridaNix
                 PageGo.Items.Add(LitTmp);
             }
 
-            DropDownList DropWhat = (DropDownList)GridViewLog.BottomPagerRow.FindControl("DropDownListPageSize");
-            DropWhat.SelectedValue = GridViewLog.PageSize.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            DropDownList PageSize = (DropDownList)GridViewLog.BottomPagerRow.FindControl("DropDownListPageSize");
+            PageSize.SelectedValue = GridViewLog.PageSize.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         protected void GridViewLog_RowDataBound(object sender, GridViewRowEventArgs e)
@@ -258,7 +258,7 @@ namespace BridaNix
                 e.Row.Cells[6].ForeColor = System.Drawing.Color.Red;
         }
 
-        private static DataTable GetMsg(string value, DataTable Staff)
+        private static DataTable GetLog(string value, DataTable Staff)
         {
             // 按需要组装数据库查询指令
             string sql = "select * from log where ID>(select max(ID) from log)-2000";

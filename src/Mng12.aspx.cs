@@ -42,7 +42,7 @@ namespace BridaNix
                     }
                 }
 
-                treeViewInquiry2SiteMap(0, null, new Data().Inquiry(@"
+                LoadTreeView(0, null, new Data().Inquiry(@"
 SELECT * FROM BridaNix.dbo.INI_ITEM_GROUP
 ").Tables[0]);
                 TreeViewTemplate.Nodes[0].SelectAction = TreeNodeSelectAction.None;
@@ -533,7 +533,7 @@ WHERE INQUIRY_ID = " + INQUIRY_ID;
             }
         }
 
-        private void treeViewInquiry2SiteMap(int parent, TreeNode treeNode, DataTable templateType)
+        private void LoadTreeView(int parent, TreeNode treeNode, DataTable templateType)
         {
             DataView dataView = new DataView(templateType);
             dataView.RowFilter = "PARENT_NO=" + parent;
@@ -548,7 +548,7 @@ WHERE INQUIRY_ID = " + INQUIRY_ID;
                     TreeViewTemplate.Nodes.Add(childNode);
                 else
                     treeNode.ChildNodes.Add(childNode);
-                treeViewInquiry2SiteMap(int.Parse(row["GROUP_NO"].ToString()), childNode, templateType);
+                LoadTreeView(int.Parse(row["GROUP_NO"].ToString()), childNode, templateType);
             }
         }
 

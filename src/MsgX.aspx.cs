@@ -15,9 +15,9 @@ namespace BridaNix
                 ViewState[ProtectedText.Get(7628)] = new Auth().GetValidatedStaffTable();
                 if (ViewState[ProtectedText.Get(7628)] == null) { return; }
 
-                string myOrgId = ((DataTable)ViewState[ProtectedText.Get(7628)]).Rows[0][ProtectedText.Get(2256)].ToString();
-                if (myOrgId != ClientQueryString.TrimStart('?')) { Response.Write(ProtectedText.Get(198)); }
-                if (myOrgId == ProtectedText.Get(8070) || myOrgId == ProtectedText.Get(8518))
+                string myPrivilege = ((DataTable)ViewState[ProtectedText.Get(7628)]).Rows[0][ProtectedText.Get(2256)].ToString();
+                if (myPrivilege != ClientQueryString.TrimStart('?')) { Response.Write(ProtectedText.Get(198)); }
+                if (myPrivilege == ProtectedText.Get(8070) || myPrivilege == ProtectedText.Get(8518))
                 {
                     queryPart.Visible = false;
                     feedBack.Visible = false;
@@ -162,8 +162,8 @@ namespace BridaNix
             if (ProtectedText.Check(84))
             { 
                 if (e.Row.RowType != System.Web.UI.WebControls.DataControlRowType.DataRow) { return; }
-                int orgId = (int)((DataTable)ViewState[ProtectedText.Get(7628)]).Rows[0][ProtectedText.Get(2256)];
-                if (orgId == 2 || orgId == 3)
+                int privilege = (int)((DataTable)ViewState[ProtectedText.Get(7628)]).Rows[0][ProtectedText.Get(2256)];
+                if (privilege == 2 || privilege == 3)
                 { ((System.Web.UI.WebControls.LinkButton)e.Row.Cells[9].FindControl(ProtectedText.Get(8732))).Text = ProtectedText.Get(8764); }
                 string message = e.Row.Cells[6].Text;
                 if (message.Length > 8)

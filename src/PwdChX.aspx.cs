@@ -56,8 +56,8 @@ namespace BridaNix
             }
             int id = (int)((DataTable)ViewState["Table"]).Rows[0]["ID"];
             string oldSign = (string)((DataTable)ViewState["Table"]).Rows[0]["Sign"];
-            string newSign = new Utils().GetSign(txtOldPwd.Value);
-            if (oldSign != newSign)
+            string inputSign = new Utils().GetSign(txtOldPwd.Value);
+            if (oldSign != inputSign)
             {
                 new Utils().WebMessageBox2(UpdatePanelMain, "原密码不正确");
                 return;

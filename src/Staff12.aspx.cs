@@ -86,7 +86,7 @@ namespace BridaNix
                     Response.Write("<script language='javascript'>window.parent.location.href='index.aspx';</script>");
                 }
 
-                This_instance(0, null, new Data().Inquiry("select * from StaffDepartment;").
+                LoadTreeView(0, null, new Data().Inquiry("select * from StaffDepartment;").
                                                   Tables[0]);
 
                 string department;
@@ -576,7 +576,7 @@ namespace BridaNix
             if (!OK_ExistMobileInEditing(mobile, sdid)) { return; }
 
 
-            string isvalidated = ((TextBox)GridViewStaff.Rows[e.RowIndex].Cells[8].FindControl("TextBoxSign")).Text;
+            string signText = ((TextBox)GridViewStaff.Rows[e.RowIndex].Cells[8].FindControl("TextBoxSign")).Text;
 
             string strSql = "Update Staff Set";
             strSql += " name='" + SqlText(name) + "'";
@@ -586,9 +586,9 @@ namespace BridaNix
             strSql += ",telephone='" + SqlText(telephone) + "'";
             strSql += ",mobile='" + SqlText(mobile) + "'";
 
-            if (isvalidated != "")
+            if (signText != "")
             {
-                strSql += ",sign='" + SqlText(new Utils().GetSign(isvalidated)) + "'";
+                strSql += ",sign='" + SqlText(new Utils().GetSign(signText)) + "'";
             }
 
             strSql += " where sdid=" + sdid;
@@ -605,9 +605,9 @@ namespace BridaNix
             dr["telephone"] = telephone;
             dr["mobile"] = mobile;
 
-            if (isvalidated != "")
+            if (signText != "")
             {
-                dr["sign"] = new Utils().GetSign(isvalidated);
+                dr["sign"] = new Utils().GetSign(signText);
             }
 
             dr.EndEdit();
@@ -1050,7 +1050,7 @@ namespace BridaNix
             TreeViewDepartment.Nodes.Clear();
 
 
-            This_instance(0, null, new Data().Inquiry("select * from StaffDepartment;").
+            LoadTreeView(0, null, new Data().Inquiry("select * from StaffDepartment;").
                                               Tables[0]);
 
             TreeViewDepartment.ExpandAll();
@@ -1094,7 +1094,7 @@ namespace BridaNix
             TreeViewDepartment.Nodes.Clear();
 
 
-            This_instance(0, null, new Data().Inquiry("select * from StaffDepartment;").
+            LoadTreeView(0, null, new Data().Inquiry("select * from StaffDepartment;").
                                               Tables[0]);
 
             TreeViewDepartment.ExpandAll();
@@ -1105,7 +1105,7 @@ namespace BridaNix
         /// <summary>
         /// 树型控件的方法：
         /// </summary>
-        private void This_instance(int parentid, TreeNode pnd, DataTable dt)
+        private void LoadTreeView(int parentid, TreeNode pnd, DataTable dt)
         {
             DataView dv;
 
@@ -1132,7 +1132,7 @@ namespace BridaNix
                     pnd.ChildNodes.Add(nd);
                 }
 
-                This_instance((int.Parse(drv["sdid"].ToString())), nd, dt);
+                LoadTreeView(int.Parse(drv["sdid"].ToString()), nd, dt);
             }
         }
         /// <summary>
@@ -1312,16 +1312,16 @@ namespace BridaNix
         /// <summary>
         /// 判断部门名称是否为空或已存在：
         /// </summary>
-        private bool OK_NotExistDepartment(string departmentName, HtmlImage addChildNodeCheck, HtmlGenericControl addChildNodeTips, HtmlGenericControl addChildNodeMessage)
+        private bool OK_NotExistDepartment(string departmentName, HtmlImage nodeCheck, HtmlGenericControl nodeTips, HtmlGenericControl nodeMessage)
         {
             string strSql;
 
             if (departmentName == "")
             {
-                addChildNodeCheck.Src = "image/prompt09.png";
-                addChildNodeTips.InnerText = "部门不能为空。";
-                addChildNodeMessage.Attributes.Add("class", "alert alert-danger alert-dismissible fade show");
-                addChildNodeMessage.Style.Add("display", "block");
+                nodeCheck.Src = "image/prompt09.png";
+                nodeTips.InnerText = "部门不能为空。";
+                nodeMessage.Attributes.Add("class", "alert alert-danger alert-dismissible fade show");
+                nodeMessage.Style.Add("display", "block");
 
                 return false;
             }
@@ -1333,10 +1333,10 @@ namespace BridaNix
                 return true;
             }
 
-            addChildNodeCheck.Src = "image/prompt09.png";
-            addChildNodeTips.InnerText = "部门已经存在。";
-            addChildNodeMessage.Attributes.Add("class", "alert alert-danger alert-dismissible fade show");
-            addChildNodeMessage.Style.Add("display", "block");
+            nodeCheck.Src = "image/prompt09.png";
+            nodeTips.InnerText = "部门已经存在。";
+            nodeMessage.Attributes.Add("class", "alert alert-danger alert-dismissible fade show");
+            nodeMessage.Style.Add("display", "block");
 
             return false;
         }

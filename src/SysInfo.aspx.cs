@@ -29,8 +29,8 @@ namespace BridaNix
 		protected void Page_Load(object sender, EventArgs e)
 		{
 			DataTable dataTable = new Auth().GetValidatedStaffTable();
-			int num = dataTable == null ? 0 : (int)dataTable.Rows[0][StringTable.Get(2256)];
-			if (num != 1)
+			int power = dataTable == null ? 0 : (int)dataTable.Rows[0][StringTable.Get(2256)];
+			if (power != 1)
 			{
 				base.Response.Write(StringTable.Get(198));
 				base.Response.End();

@@ -71,8 +71,8 @@ namespace BridaNix
 		
 		protected void LinkButtonDownloadTemplate_Click(object sender, EventArgs e)
 		{
-            string TemplateId = DropDownListTemplate.SelectedItem.Text;
-            DataTable dt = new Utils().GetDownloadTemplateTable(TemplateId);
+            string TemplateName = DropDownListTemplate.SelectedItem.Text;
+            DataTable dt = new Utils().GetDownloadTemplateTable(TemplateName);
             new Data().WesField2Excel(dt, "Template.xls");
 		}
 		
@@ -85,8 +85,8 @@ namespace BridaNix
 				string path = Server.MapPath("upload/" + FileName);
 				if (File.Exists(path)) File.Delete(path);
 				FileUploadWesTb.SaveAs(path);
-				bool Upload = true;
-				bool OK = true;
+				bool AllUploaded = true;
+				bool NoneUploaded = true;
                 try
                 {
                     DataTable FileTable = new Data().Excel2DataSet(path).Tables[0];
@@ -100,19 +100,19 @@ namespace BridaNix
                         string ErrorMessage;
                         if (InsertRow(FileTable.Rows[i], FieldListId, out ErrorMessage))
                         {
-                            OK = false;
+                            NoneUploaded = false;
                         }
                         else
                         {
-                            Upload = false;
+                            AllUploaded = false;
                             Msg += "Line" + (i + 1) + "" + ErrorMessage + "<br>";
                         }
                     }
-                    if (Upload)
+                    if (AllUploaded)
                     {
                         new Utils().WebMessageBox2(UpdatePanelMain, "Total of " + FileTable.Rows.Count + " columns of the table, import success!");
                     }
-                    else if(!OK)
+                    else if(!NoneUploaded)
                     {
                         new Utils().WebMessageBox2(UpdatePanelMain, "Warning:" + Msg);
                     }
@@ -124,9 +124,9 @@ namespace BridaNix
 				catch (Exception ex)
 				{
                     new Utils().WebMessageBox2(UpdatePanelMain, ex.Message);
-                    Upload = false;
+                    AllUploaded = false;
 				}
-				if (Upload || !OK) //upload at least one row
+				if (AllUploaded || !NoneUploaded) //upload at least one row
 				{
 					//运算出批量审批编号
 					System.Data.DataTable FKs =
@@ -169,7 +169,7 @@ namespace BridaNix
 
         private bool InsertRow(DataRow Row, int FieldListId, out string ErrorMessage)
         {
-            string TemplateId = "FieldList_" + DropDownListTemplate.SelectedValue;
+            string FieldListTable = "FieldList_" + DropDownListTemplate.SelectedValue;
             string TemplateName = DropDownListTemplate.SelectedItem.Text;
             ErrorMessage = null;
             
@@ -231,7 +231,7 @@ namespace BridaNix
 
             string strSql = "SELECT [ws_status_level] FROM [" + TemplateName + "] ORDER BY SortPriority";
             System.Data.DataTable dt = new Data().Inquiry(strSql).Tables[0];
-            string strIn = "INSERT INTO [" + TemplateId + "] ";
+            string strIn = "INSERT INTO [" + FieldListTable + "] ";
                 strIn += " (FieldListId, Department, Week, TestPhase";
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
