@@ -28,7 +28,7 @@ namespace BridaNix
                     + "' ) AND pwdSign='"
                     + strPwdSignSql
                     + "'";
-            return (new Data().Inquiry(strCommandAuth)).Tables[0];
+            return new Data().Inquiry(strCommandAuth).Tables[0];
         }
         #endregion
 
@@ -59,7 +59,7 @@ namespace BridaNix
                     + "' ) AND pwdSign='"
                     + strPwdSignSql
                     + "'";
-            staffDataTable = (new Data().Inquiry(strCommandAuth)).Tables[0];
+            staffDataTable = new Data().Inquiry(strCommandAuth).Tables[0];
             if (staffDataTable.Rows.Count == 1)
             {
                 return staffDataTable;

@@ -34,12 +34,10 @@ namespace BridaNix
                 ViewState["Auth"] = new Auth().GetValidatedStaffTable();
                 if (ViewState["Auth"] == null)
                     return;
+                if (((DataTable)ViewState["Auth"]).Rows[0]["CategoryID"].ToString() != ClientQueryString.TrimStart('?'))
                 {
-                    if ((((DataTable)ViewState["Auth"]).Rows[0]["CategoryID"]).ToString() != ClientQueryString.TrimStart('?'))
-                    {
-                        Response.Write("<script language='javascript'>window.open('index.aspx','_top');</script>");
-                        Response.End();
-                    }
+                    Response.Write("<script language='javascript'>window.open('index.aspx','_top');</script>");
+                    Response.End();
                 }
 
                 LoadTreeView(0, null, new Data().Inquiry(@"
@@ -596,8 +594,7 @@ WHERE DEPT_CODE IN (";
 ORDER BY ENQUIRY_DATA_TEMPLATE_" + TEMPLATE + @".INQUIRY_ID
 ";
 
-            DataTable returnTable = new Data().Inquiry(SELECT).Tables[0];
-            return returnTable;
+            return new Data().Inquiry(SELECT).Tables[0];
         }
 
         // TableWes_tb：表格所顯示的資料（使用者可看的部門，查詢之後）

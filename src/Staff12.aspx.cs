@@ -697,7 +697,7 @@ namespace BridaNix
 
         protected void GridViewStaff_DataBound(object sender, EventArgs e)
         {
-            if (GridViewStaff.BottomPagerRow == null) { return; };
+            if (GridViewStaff.BottomPagerRow == null) { return; }
 
             GridViewStaff.BottomPagerRow.Visible = true;
 

@@ -206,8 +206,7 @@ namespace BridaNix
             }
             string sql = "update wesfield set 检测点名称 = '" + EscapeSql(testPoint) + "',是否考核项目 =" + testType + ",顺序号 = " + testSort + " where 检测点ID = " + gtIndex;
             new Data().Edit(sql);
-            DataRow[] drs = ((DataTable)ViewState["Data"]).Select("检测点ID=" + gtIndex);
-            DataRow dr = drs[0];
+            DataRow dr = ((DataTable)ViewState["Data"]).Select("检测点ID=" + gtIndex)[0];
             dr.BeginEdit();
             dr["检测点名称"] = testPoint;
             dr["是否考核项目"] = testType;
@@ -437,7 +436,7 @@ namespace BridaNix
             TreeViewTemplate.Nodes.Clear();
             LoadTreeView(0, null, new Data().Inquiry("select s.prjID,s.itemName,t.parentID from template t, setValue s where t.prjID=s.prjID and s.gpsID='gtemplateConfigValue' order by t.tmplOrder").Tables[0]);
             TreeViewTemplate.ExpandAll();
-            (new Utils().FindNodeByNodeText(node.Text, TreeViewTemplate.Nodes)).Select();
+            new Utils().FindNodeByNodeText(node.Text, TreeViewTemplate.Nodes).Select();
 
         }
 
@@ -458,7 +457,7 @@ namespace BridaNix
             TreeViewTemplate.Nodes.Clear();
             LoadTreeView(0, null, new Data().Inquiry("select s.prjID,s.itemName,t.parentID from template t, setValue s where t.prjID=s.prjID and s.gpsID='gtemplateConfigValue' order by t.tmplOrder").Tables[0]);
             TreeViewTemplate.ExpandAll();
-            (new Utils().FindNodeByNodeText(node.Text, TreeViewTemplate.Nodes)).Select();
+            new Utils().FindNodeByNodeText(node.Text, TreeViewTemplate.Nodes).Select();
 
         }
 
@@ -466,9 +465,8 @@ namespace BridaNix
         private void LoadTreeView(int parentId, TreeNode parentNode, DataTable originTable)
         {
 
-            DataView dv2 = new DataView(originTable);
-            dv2.RowFilter = "parentID=" + parentId.ToString();
-            DataView dv = dv2;
+            DataView dv = new DataView(originTable);
+            dv.RowFilter = "parentID=" + parentId.ToString();
             foreach (DataRowView drv in dv)
             {
 

@@ -38,9 +38,9 @@ namespace BridaNix
 			}
 			
 			LoadTemplates();
-			ViewState["Record"] = GetRecordTable(((DataTable)ViewState["Staff"]));
-			(GridViewRecord).DataSource = ViewState["Record"];
-			(GridViewRecord).DataBind();
+			ViewState["Record"] = GetRecordTable((DataTable)ViewState["Staff"]);
+			GridViewRecord.DataSource = ViewState["Record"];
+			GridViewRecord.DataBind();
 		}
 
 		private void LoadTemplates()
@@ -50,7 +50,7 @@ namespace BridaNix
 			{
 				ListItem item = new ListItem(dt.Rows[i]["TemplateName"].ToString(),
 					dt.Rows[i]["TemplateId"].ToString());
-				(DropDownListTemplate).Items.Add(item);
+				DropDownListTemplate.Items.Add(item);
 			}
 		}
 		
@@ -64,9 +64,7 @@ namespace BridaNix
 			if(AdminLevel == 2)
 				strSql += "AND [FieldList].[ApplicationId] = "+ApplicationId;
 			strSql += " ORDER BY [UploadTime] DESC";
-			DataSet ds = new Data().Inquiry(strSql);
-			DataTable dt = ds.Tables[0];
-			return dt;
+			return new Data().Inquiry(strSql).Tables[0];
 		}
 		
 		protected void LinkButtonDownloadTemplate_Click(object sender, EventArgs e)
@@ -90,7 +88,7 @@ namespace BridaNix
                 try
                 {
                     DataTable FileTable = new Data().Excel2DataSet(path).Tables[0];
-                    System.Data.DataTable FKs =
+                    DataTable FKs =
                         new Data().Inquiry("Select Max(FieldListId) as Max from [FieldList]").Tables[0];
                     int FieldListId; // 批量审批编号：每一行都记下它所属的批量
                     FieldListId = FKs.Rows[0][0].ToString() == "" ? 1 : (int)FKs.Rows[0][0] + 1;
@@ -129,12 +127,12 @@ namespace BridaNix
 				if (AllUploaded || !NoneUploaded) //upload at least one row
 				{
 					//运算出批量审批编号
-					System.Data.DataTable FKs =
+					DataTable FKs =
 						new Data().Inquiry("Select Max(FieldListId) as Max from [FieldList]").Tables[0];
 					int FieldListId;
 					FieldListId = FKs.Rows[0][0].ToString() == "" ? 1 : (int) FKs.Rows[0][0] + 1;
 					int ApplicationId = (int) ((DataTable) ViewState["Staff"]).Rows[0]["ApplicationId"];
-					string BatchName = System.IO.Path.GetFileNameWithoutExtension(FileUploadWesTb.FileName);
+					string BatchName = Path.GetFileNameWithoutExtension(FileUploadWesTb.FileName);
 					string TemplateName = DropDownListTemplate.SelectedItem.Text;
 					string Note = TextAreaNote.Value;
 					string strInEpSql =
@@ -153,8 +151,8 @@ namespace BridaNix
 					dr["Note"] = Note;
 					dr.EndEdit();
 					((DataTable) ViewState["Record"]).Rows.Add(dr);
-					(GridViewRecord).DataSource = ViewState["Record"];
-					(GridViewRecord).DataBind();
+					GridViewRecord.DataSource = ViewState["Record"];
+					GridViewRecord.DataBind();
 				}
 				else
 				{
@@ -230,7 +228,7 @@ namespace BridaNix
             
 
             string strSql = "SELECT [ws_status_level] FROM [" + TemplateName + "] ORDER BY SortPriority";
-            System.Data.DataTable dt = new Data().Inquiry(strSql).Tables[0];
+            DataTable dt = new Data().Inquiry(strSql).Tables[0];
             string strIn = "INSERT INTO [" + FieldListTable + "] ";
                 strIn += " (FieldListId, Department, Week, TestPhase";
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -270,24 +268,24 @@ namespace BridaNix
 			((DataTable)ViewState["Record"]).DefaultView.RowFilter = "UploadTime >= #" + myTime1 +
                 "# And UploadTime <= #" + myTime2 + "#";
 			ViewState["Record"] = ((DataTable)ViewState["Record"]).DefaultView.ToTable();
-			(GridViewRecord).DataSource = ViewState["Record"];
-			(GridViewRecord).DataBind();
+			GridViewRecord.DataSource = ViewState["Record"];
+			GridViewRecord.DataBind();
 		}
 
 		protected void ButtonDelete_Click(object sender, EventArgs e)
 		{
 			bool IsSelect = false;
-			for (int i = 0; i < (GridViewRecord).Rows.Count; i++)
+			for (int i = 0; i < GridViewRecord.Rows.Count; i++)
 			{
-				CheckBox cb = (CheckBox) ((GridViewRecord).Rows[i].FindControl("CheckBoxSelect"));
+				CheckBox cb = (CheckBox) (GridViewRecord.Rows[i].FindControl("CheckBoxSelect"));
 				if (cb.Checked)
 				{
 					IsSelect = true;
 
-					String KeyStr = (GridViewRecord).DataKeys[i]["FieldListId"].ToString();
+					String KeyStr = GridViewRecord.DataKeys[i]["FieldListId"].ToString();
 					String strSql = "DELETE FROM [FieldList] WHERE [FieldListId]=" + KeyStr;
 					new Data().Edit(strSql);
-					String dtUpload = Convert.ToDateTime(((Label) (GridViewRecord).Rows[i].Cells[4].FindControl("LabelUploadTime")).Text).
+					String dtUpload = Convert.ToDateTime(((Label) GridViewRecord.Rows[i].Cells[4].FindControl("LabelUploadTime")).Text).
 						ToString("yyyy-MM-dd HH:mm:ss");
 					String StrFileName = new Utils().GetTimeString(dtUpload) + ".xls";
 					String StrFileName2 = new Utils().GetTimeString(dtUpload) + ".xlsx";
@@ -305,63 +303,63 @@ namespace BridaNix
 				new Utils().WebMessageBox2(UpdatePanelMain, "Please select data to delete!");
 				return;
 			}
-			(GridViewRecord).DataSource = ViewState["Record"];
-			(GridViewRecord).DataBind();
+			GridViewRecord.DataSource = ViewState["Record"];
+			GridViewRecord.DataBind();
 		}
 
 		protected void GridViewRecord_RowEditing(object sender, GridViewEditEventArgs e)
 		{
-			(GridViewRecord).EditIndex = e.NewEditIndex;
-			(GridViewRecord).DataSource = ViewState["Record"];
-			(GridViewRecord).DataBind();
+			GridViewRecord.EditIndex = e.NewEditIndex;
+			GridViewRecord.DataSource = ViewState["Record"];
+			GridViewRecord.DataBind();
 		}
 
 		protected void GridViewRecord_RowUpdating(object sender, GridViewUpdateEventArgs e)
 		{
-			String KeyStr = (GridViewRecord).DataKeys[e.RowIndex]["FieldListId"].ToString();
+			String KeyStr = GridViewRecord.DataKeys[e.RowIndex]["FieldListId"].ToString();
 			String strSql = "UPDATE [FieldList] SET [BatchName]='" +
-				EscapeSql(((TextBox) ((GridViewRecord).Rows[e.RowIndex].Cells[2].FindControl("TextBoxBatchName"))).Text);
-			strSql += "', [Note]='" + EscapeSql(((TextBox) (GridViewRecord).Rows[e.RowIndex].Cells[5].Controls[0]).Text) +
+				EscapeSql(((TextBox) (GridViewRecord.Rows[e.RowIndex].Cells[2].FindControl("TextBoxBatchName"))).Text);
+			strSql += "', [Note]='" + EscapeSql(((TextBox) GridViewRecord.Rows[e.RowIndex].Cells[5].Controls[0]).Text) +
 				"' WHERE [FieldListId]=" + KeyStr;
 			new Data().Edit(strSql);
 
 
 			DataRow dr = ((DataTable) ViewState["Record"]).Select("FieldListId = " + KeyStr)[0];
 			dr.BeginEdit();
-			dr["BatchName"] = ((TextBox) (GridViewRecord).Rows[e.RowIndex].
+			dr["BatchName"] = ((TextBox) GridViewRecord.Rows[e.RowIndex].
 				Cells[2].FindControl("TextBoxBatchName")).Text;
-			dr["Note"] = ((TextBox) (GridViewRecord).Rows[e.RowIndex].Cells[5].Controls[0]).Text;
+			dr["Note"] = ((TextBox) GridViewRecord.Rows[e.RowIndex].Cells[5].Controls[0]).Text;
 			dr.EndEdit();
 
-			(GridViewRecord).EditIndex = -1;
-			(GridViewRecord).DataSource = ViewState["Record"];
-			(GridViewRecord).DataBind();
+			GridViewRecord.EditIndex = -1;
+			GridViewRecord.DataSource = ViewState["Record"];
+			GridViewRecord.DataBind();
 		}
 		
 		protected void GridViewRecord_RowCancelingEdit(object sender, GridViewCancelEditEventArgs e)
 		{
-			(GridViewRecord).EditIndex = -1;
-			(GridViewRecord).DataSource = ViewState["Record"];
-			(GridViewRecord).DataBind();
+			GridViewRecord.EditIndex = -1;
+			GridViewRecord.DataSource = ViewState["Record"];
+			GridViewRecord.DataBind();
 		}
 		
 		protected void CheckBoxSelectAll_CheckedChanged(object sender, EventArgs e)
 		{
-			CheckBox cball = (CheckBox) ((GridViewRecord).HeaderRow.FindControl("CheckBoxSelectAll"));
-			for (int i = 0; i < ((GridViewRecord).Rows.Count); i++)
+			CheckBox cball = (CheckBox) (GridViewRecord.HeaderRow.FindControl("CheckBoxSelectAll"));
+			for (int i = 0; i < GridViewRecord.Rows.Count; i++)
 			{
-				CheckBox cb = (CheckBox) ((GridViewRecord).Rows[i].FindControl("CheckBoxSelect"));
+				CheckBox cb = (CheckBox) (GridViewRecord.Rows[i].FindControl("CheckBoxSelect"));
 				cb.Checked = cball.Checked;
 			}
 		}
 		
 		protected void CheckBoxSelect_CheckedChanged(object sender, EventArgs e)
 		{
-			CheckBox cball = (CheckBox) ((GridViewRecord).HeaderRow.FindControl("CheckBoxSelectAll"));
+			CheckBox cball = (CheckBox) (GridViewRecord.HeaderRow.FindControl("CheckBoxSelectAll"));
 			bool tempCheck = true;
-			for (int i = 0; i < ((GridViewRecord).Rows.Count); i++)
+			for (int i = 0; i < GridViewRecord.Rows.Count; i++)
 			{
-				CheckBox cb = (CheckBox) ((GridViewRecord).Rows[i].FindControl("CheckBoxSelect"));
+				CheckBox cb = (CheckBox) (GridViewRecord.Rows[i].FindControl("CheckBoxSelect"));
 				tempCheck = tempCheck && (cb.Checked);
 			}
 			cball.Checked = tempCheck;
@@ -369,44 +367,43 @@ namespace BridaNix
 		
 		protected void GridViewRecord_PageIndexChanging(Object sender, GridViewPageEventArgs e)
 		{
-			if (e.NewPageIndex < 0 || e.NewPageIndex >= (GridViewRecord).PageCount) return;
-			(GridViewRecord).PageIndex = e.NewPageIndex;
-			(GridViewRecord).DataSource = ViewState["Record"];
-			(GridViewRecord).DataBind();
+			if (e.NewPageIndex < 0 || e.NewPageIndex >= GridViewRecord.PageCount) return;
+			GridViewRecord.PageIndex = e.NewPageIndex;
+			GridViewRecord.DataSource = ViewState["Record"];
+			GridViewRecord.DataBind();
 		}
 
 		protected void DropDownListGo_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			DropDownList tddlGo = (DropDownList) ((GridViewRecord).BottomPagerRow.FindControl("DropDownListGo"));
-			(GridViewRecord).PageIndex = tddlGo.SelectedIndex;
-			(GridViewRecord).DataSource = ViewState["Record"];
-			(GridViewRecord).DataBind();
+			DropDownList tddlGo = (DropDownList) (GridViewRecord.BottomPagerRow.FindControl("DropDownListGo"));
+			GridViewRecord.PageIndex = tddlGo.SelectedIndex;
+			GridViewRecord.DataSource = ViewState["Record"];
+			GridViewRecord.DataBind();
 		}
 		
 		protected void DropDownListPageSize_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			DropDownList tddlPageSize = (DropDownList) ((GridViewRecord).BottomPagerRow.FindControl("DropDownListPageSize"));
-			(GridViewRecord).PageSize = int.Parse(tddlPageSize.SelectedValue);
-			(GridViewRecord).DataSource = ViewState["Record"];
-			(GridViewRecord).DataBind();
+			DropDownList tddlPageSize = (DropDownList) (GridViewRecord.BottomPagerRow.FindControl("DropDownListPageSize"));
+			GridViewRecord.PageSize = int.Parse(tddlPageSize.SelectedValue);
+			GridViewRecord.DataSource = ViewState["Record"];
+			GridViewRecord.DataBind();
 		}
 		
 		protected void GridViewRecord_DataBound(object sender, EventArgs e)
 		{
-			if ((GridViewRecord).BottomPagerRow == null) return;
-			(GridViewRecord).BottomPagerRow.Visible = true;
-			DropDownList ddlGo = (DropDownList) ((GridViewRecord).BottomPagerRow.FindControl("DropDownListGo"));
-			for (int i = 0; i < ((GridViewRecord).PageCount); i++)
+			if (GridViewRecord.BottomPagerRow == null) return;
+			GridViewRecord.BottomPagerRow.Visible = true;
+			DropDownList ddlGo = (DropDownList) (GridViewRecord.BottomPagerRow.FindControl("DropDownListGo"));
+			for (int i = 0; i < GridViewRecord.PageCount; i++)
 			{
 				ListItem li = new ListItem((i + 1).ToString(CultureInfo.InvariantCulture));
-				if (i == (GridViewRecord).PageIndex) li.Selected = true;
+				if (i == GridViewRecord.PageIndex) li.Selected = true;
 				ddlGo.Items.Add(li);
 			}
 			
-			DropDownList ddlPageSize = (DropDownList) ((GridViewRecord).BottomPagerRow.
+			DropDownList ddlPageSize = (DropDownList) (GridViewRecord.BottomPagerRow.
 				FindControl("DropDownListPageSize"));
-			String temp = (GridViewRecord).PageSize.ToString(CultureInfo.InvariantCulture);
-			ddlPageSize.SelectedValue = temp;
+			ddlPageSize.SelectedValue = GridViewRecord.PageSize.ToString(CultureInfo.InvariantCulture);
 		}
 		
 		protected void GridViewRecord_RowDataBound(Object sender, GridViewRowEventArgs e)

@@ -169,7 +169,7 @@ namespace BridaNix
             string strCommand;
             DataTable excelTable;
             strCommand = "SELECT * FROM [_" + templateName + "] ORDER BY Xh";
-            excelTable = ((new Data()).Inquiry(strCommand)).Tables[0];
+            excelTable = new Data().Inquiry(strCommand).Tables[0];
             DataRow dr1 = excelTable.NewRow();
             dr1.BeginEdit();
             dr1["Xh"] = "表头所有列源自该模板产生相应列，相应列头，除本行外工作表的所有行均被下载，";
@@ -213,8 +213,7 @@ namespace BridaNix
             {
                 myHmacsha1.ComputeHash(Encoding.GetEncoding("UTF-8").GetBytes(source));
                 Byte[] hash = myHmacsha1.Hash;
-                string sign = Convert.ToBase64String(hash);
-                return sign;
+                return Convert.ToBase64String(hash);
             }
         } 
         #endregion

@@ -192,7 +192,8 @@ namespace BridaNix
                 int intPageNumber = i + 1;
                 ListItem lsttmp = new ListItem(intPageNumber.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 if (i == GridViewWesTb.PageIndex)
-                    lsttmp.Selected = true; ddlistpagerTop.Items.Add(lsttmp);
+                    lsttmp.Selected = true;
+                ddlistpagerTop.Items.Add(lsttmp);
             }
 
             DropDownList pageSizeTop = (DropDownList)GridViewWesTb.BottomPagerRow.FindControl("DropDownListPageSize");
@@ -218,7 +219,7 @@ namespace BridaNix
             DropDownListTemplate.Items.Add(new ListItem("検索条件を選択", ""));
             for (int i = 0; i < table.Rows.Count; i++)
             {
-                ListItem li = new ListItem(table.Rows[i]["TemplateName"].ToString(), (table.Rows[i]["RowGUID"]).ToString());
+                ListItem li = new ListItem(table.Rows[i]["TemplateName"].ToString(), table.Rows[i]["RowGUID"].ToString());
                 DropDownListTemplate.Items.Add(li);
             }
         }
